@@ -45,7 +45,7 @@ public class LoadTexture : MonoBehaviour
                 return;
             }
 
-            if (textureType == OpenGLTF.TextureType.Diffuse)
+            if (textureType == OpenGLTF.TextureType.Albedo)
             {
                 mat.mainTexture = tex;
             }
@@ -106,7 +106,7 @@ public class LoadTexture : MonoBehaviour
         load.LoadImageIntoTexture(tex);
         Debug.Log("Through the Unity WWW LoadIntoTexture function");
 
-        if (textureType == OpenGLTF.TextureType.Diffuse)
+        if (textureType == OpenGLTF.TextureType.Albedo)
         {
             mat.mainTexture = tex;
         }

@@ -1,0 +1,15 @@
+// Stand-in for the file dialog plug-in: a console prompt. It prints the title and the start
+// folder and reads one line of standard input as the chosen path; an empty line or the end of
+// input cancels. It calls back before it returns.
+using System;
+
+namespace PygmyMonkey.FileBrowser {
+	public static class FileBrowser {
+		public static void OpenFilePanel(string title, string startFolder, string[] extensions, string buttonName, Action<bool, string> onDone) {
+			Console.WriteLine("[file dialog] " + title + " in " + (startFolder ?? "the last folder") + ": type a path (" + string.Join(", ", extensions ?? new string[0]) + "), or an empty line to cancel");
+			string line = Console.In.ReadLine();
+			bool canceled = string.IsNullOrWhiteSpace(line);
+			onDone(canceled, canceled ? null : line.Trim());
+		}
+	}
+}
