@@ -87,17 +87,27 @@ namespace UnityEngine.UI {
 		[SerializeField]
 		private bool m_IsOn;
 		public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
-		//a change raises onValueChanged
+		public ToggleGroup group;
+		//a change raises onValueChanged; turning on an active toggle of a group first turns the group's others off
 		public bool isOn {
 			get { return m_IsOn; }
 			set {
 				if(m_IsOn == value)
 					return;
 				m_IsOn = value;
+				if(value && group != null && gameObject.activeInHierarchy) {
+					foreach(Toggle other in group.GetComponentsInChildren<Toggle>()) {
+						if(other != this && other.group == group)
+							other.isOn = false;
+					}
+				}
 				onValueChanged.Invoke(value);
 			}
 		}
 	}
+
+	//its toggles are the ones below it that name it as their group
+	public class ToggleGroup : MonoBehaviour { }
 
 	public class Slider : Selectable {
 		[SerializeField]
