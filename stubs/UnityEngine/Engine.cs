@@ -74,9 +74,8 @@ namespace UnityEngine {
 			Keys.Clear();
 			MouseButtons.Clear();
 			MousePosition = Vector3.zero;
-			Time.time = 0;
+			//as a new scene does, it keeps the clock and the frame count going
 			Time.deltaTime = 0;
-			Time.frameCount = 0;
 			Input.BeginFrame(Keys, MouseButtons, MousePosition);
 			RenderSettings.ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f);
 			PlayerPrefs.Reload();

@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// Runs the example as a user does: a fresh scene, then input lines. The user's settings (the
+/// preferences and the default model's settings file) are cleared first; stdout is captured.
+/// </summary>
+static class Viewer {
+	private static StringWriter output = new StringWriter();
+
+	public static string DefaultSettingsFile {
+		get { return Path.Combine(Application.streamingAssetsPath, "DefaultModel_VisualSettings.json"); }
+	}
+
+	public static string Start(string serial = null) {
+		Environment.SetEnvironmentVariable("HOLOPLAY_SERIAL", serial);
+		PlayerPrefs.DeleteAll();
+		File.Delete(DefaultSettingsFile);
+		return Restart();
+	}
+
+	//a new scene over the settings the last one left
+	public static string Restart() {
+		output = new StringWriter();
+		Console.SetOut(output);
+		Program.Start();
+		return output.ToString();
+	}
+
+	//the printed lines of these input lines; a file dialog reads from dialog
+	public static string Do(params string[] lines) {
+		output.GetStringBuilder().Clear();
+		foreach(string line in lines)
+			Program.Do(line);
+		return output.ToString();
+	}
+
+	public static void Dialog(params string[] lines) {
+		Console.SetIn(new StringReader(string.Join("\n", lines) + "\n"));
+	}
+
+	public static T Find<T>(string name) where T : Component {
+		return Scene.Find<T>(name);
+	}
+
+	public static GameObject Object(string name) {
+		return Scene.Find<Transform>(name).gameObject;
+	}
+}
