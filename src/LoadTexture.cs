@@ -58,7 +58,7 @@ public class LoadTexture : MonoBehaviour
             {
                 // Metallic shader uses the metallic-gloss slot; every other shader gets the
                 // specular-gloss slot.
-                if(mat.shader == Shader.Find("PbrMetallicRoughness"))
+                if(mat.shader == Shader.Find("GLTF/PbrMetallicRoughness"))
                 {
                     mat.SetTexture("_MetallicGlossMap", tex);
                     mat.EnableKeyword("_METALLICGLOSSMAP");
@@ -117,7 +117,7 @@ public class LoadTexture : MonoBehaviour
         }
         else if (textureType == OpenGLTF.TextureType.Specular)
         {
-            if (mat.shader == Shader.Find("PbrMetallicRoughness"))
+            if (mat.shader == Shader.Find("GLTF/PbrMetallicRoughness"))
             {
                 mat.SetTexture("_MetallicGlossMap", tex);
                 mat.EnableKeyword("_METALLICGLOSSMAP");

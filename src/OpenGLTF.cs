@@ -494,7 +494,7 @@ public class OpenGLTF : MonoBehaviour
         yield return null;
 
         activeObject = transform.GetChild(transform.childCount - 1).gameObject;
-
+        activeObjectPath = unzipDirectory;
         activeObjectName = modelName;
         activeObject.AddComponent<MeshSimplify>();
         activeObject.AddComponent<RuntimeMeshSimplifier>();
@@ -577,7 +577,7 @@ public class OpenGLTF : MonoBehaviour
             }
             else if (texture == TextureType.Specular)
             {
-                if (allMats[i].shader == Shader.Find("PbrMetallicRoughness"))
+                if (allMats[i].shader == Shader.Find("GLTF/PbrMetallicRoughness"))
                 {
                     allMats[i].SetTexture("_MetallicGlossMap", null);
                     allMats[i].DisableKeyword("_METALLICGLOSSMAP");

@@ -64,6 +64,7 @@ public class SimpleOBJLoader : MonoBehaviour
         bool gameObjectPerGrp, bool subMeshPerGrp, bool usesRightHanded)
     {
         // Read .obj, then the .mtl, then the textures it names; each step needs the one before it.
+        targetObject = null;
         string objString = null;
         string mtlString = null;
         Hashtable textures = null;

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using StbImageSharp;
 
 namespace UnityEngine {
 	[AttributeUsage(AttributeTargets.Field)]
@@ -119,25 +118,10 @@ namespace UnityEngine {
 				return tex;
 			}
 		}
-		//decodes PNG or JPEG into the texture, resizing it; bottom row first, as the engine keeps them
+		//decodes PNG or JPEG into the texture, resizing it
 		public void LoadImageIntoTexture(Texture2D tex) {
-			ImageResult image;
-			try {
-				image = ImageResult.FromMemory(bytes, ColorComponents.RedGreenBlueAlpha);
-			}
-			catch(Exception e) {
-				Debug.LogError("Could not decode " + url + ": " + e.Message);
-				return;
-			}
-			Color32[] pixels = new Color32[image.Width * image.Height];
-			for(int y = 0; y < image.Height; y++) {
-				for(int x = 0; x < image.Width; x++) {
-					int i = ((image.Height - 1 - y) * image.Width + x) * 4;
-					pixels[y * image.Width + x] = new Color32(image.Data[i], image.Data[i + 1], image.Data[i + 2], image.Data[i + 3]);
-				}
-			}
-			tex.Reinitialize(image.Width, image.Height);
-			tex.SetPixels32(pixels);
+			if(!tex.LoadImage(bytes))
+				Debug.LogError("Could not decode " + url);
 		}
 	}
 

@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using StbImageSharp;
 
 namespace UnityEngine.Rendering {
 	public enum CullMode { Off = 0, Front = 1, Back = 2 }
@@ -239,6 +240,27 @@ namespace UnityEngine {
 			pixels = (Color32[])colors.Clone();
 		}
 		public void Apply() { }
+
+		//decodes a PNG, JPEG or TGA image into this texture, resizing it; bottom row first, as the engine keeps them
+		internal bool LoadImage(byte[] data) {
+			ImageResult image;
+			try {
+				image = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha);
+			}
+			catch(Exception) {
+				return false;
+			}
+			Color32[] decoded = new Color32[image.Width * image.Height];
+			for(int y = 0; y < image.Height; y++) {
+				for(int x = 0; x < image.Width; x++) {
+					int i = ((image.Height - 1 - y) * image.Width + x) * 4;
+					decoded[y * image.Width + x] = new Color32(image.Data[i], image.Data[i + 1], image.Data[i + 2], image.Data[i + 3]);
+				}
+			}
+			Reinitialize(image.Width, image.Height);
+			pixels = decoded;
+			return true;
+		}
 	}
 
 	public class RenderTexture : Texture {

@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// Runs the example as a user does: a fresh scene, then input lines. The user's settings (the
-/// preferences and the default model's settings file) are cleared first; stdout is captured.
+/// preferences, the default model's settings file and the unzipped models) are cleared first; stdout is captured.
 /// </summary>
 static class Viewer {
 	private static StringWriter output = new StringWriter();
@@ -17,6 +17,9 @@ static class Viewer {
 		Environment.SetEnvironmentVariable("HOLOPLAY_SERIAL", serial);
 		PlayerPrefs.DeleteAll();
 		File.Delete(DefaultSettingsFile);
+		string models = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Example Studio", "3D Model Importer", "Models");
+		if(Directory.Exists(models))
+			Directory.Delete(models, true);
 		return Restart();
 	}
 
