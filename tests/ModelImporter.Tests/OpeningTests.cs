@@ -42,4 +42,210 @@ public class OpeningTests {
 		Assert.Equal(3, OpenGLTF.Instance.transform.childCount);
 		Assert.Equal("Binary", OpenGLTF.Instance.activeObject.name);
 	}
+
+	[Fact]
+	public void ObjTakesItsMtlAndTextureOrWarnsWithoutIt() {
+		Viewer.Start();
+		string folder = Models.Folder();
+
+		Open(Models.Obj(folder, "Plane", "newmtl Paint\nKd 0 0 1\nmap_Kd red.png\n"));
+		GameObject model = OpenGLTF.Instance.activeObject;
+		Assert.True(OpenGLTF.Instance.isOBJ);
+		Assert.Equal("Plane", model.name);
+		Transform front = model.transform.GetChild(0);
+		Assert.Equal("Front", front.name);
+		//x mirrored, the winding reversed with it; a corner is a vertex of its own where its parts differ
+		Mesh mesh = front.GetComponent<MeshFilter>().sharedMesh;
+		Assert.Equal(6, mesh.vertexCount);
+		Assert.Equal(new Vector3(0, 1, 0), mesh.vertices[mesh.triangles[1]]);
+		Assert.Equal(new Vector3(-2, 0, 0), mesh.vertices[mesh.triangles[2]]);
+		Material material = front.GetComponent<Renderer>().material;
+		Assert.Equal(new Color(0, 0, 1, 1), material.color);
+		Assert.Equal(2, material.mainTexture.width);
+
+		string printed = Open(Models.Obj(Models.Folder(), "Bare"));
+		Assert.Contains("AlertPrompt: No .mtl file found.", printed);
+		material = OpenGLTF.Instance.activeObject.GetComponentInChildren<Renderer>().material;
+		Assert.Equal(Color.white, material.color);
+		Assert.Equal("defaultTexture", material.mainTexture.name);
+	}
+
+	[Fact]
+	public void ZipsUnpackIntoTheModelsFolder() {
+		Viewer.Start();
+		string content = Models.Folder(), zips = Models.Folder();
+		Models.Gltf(content, "Box");
+		string boxZip = Models.Zip(zips, "Box", content);
+
+		Open(boxZip);
+		string unzipped = Path.Combine(OpenGLTF.Instance.DataPath, "Box");
+		Assert.Equal(unzipped, OpenGLTF.Instance.activeObjectPath);
+		Assert.True(File.Exists(Path.Combine(unzipped, "Box.gltf")));
+		Assert.Equal("Box", OpenGLTF.Instance.activeObject.name);
+
+		string objContent = Models.Folder();
+		Models.Obj(objContent, "Plane", "newmtl Paint\nmap_Kd red.png\n");
+		Open(Models.Zip(zips, "PlaneZip", objContent));
+		Assert.True(OpenGLTF.Instance.isOBJ);
+		Assert.Equal(Path.Combine(OpenGLTF.Instance.DataPath, "PlaneZip"), OpenGLTF.Instance.activeObjectPath);
+
+		Assert.Contains("AlertPrompt: Zip did not contain a gltf, glb, or obj!", Open(Models.Zip(zips, "Empty", Models.Folder())));
+		Assert.False(Directory.Exists(Path.Combine(OpenGLTF.Instance.DataPath, "Empty")));
+		Assert.True(OpenGLTF.Instance.isOBJ);
+		Assert.Equal(3, OpenGLTF.Instance.transform.childCount);
+	}
+
+	[Fact]
+	public void SecondZipOfTheSameNameOverwritesOrMakesANewFolder() {
+		Viewer.Start();
+		string content = Models.Folder();
+		Models.Gltf(content, "Box");
+		string boxZip = Models.Zip(Models.Folder(), "Box", content);
+		Open(boxZip);
+
+		string printed = Open(boxZip);
+		Assert.Contains("AlertPrompt: A model with the same name already exists.", printed);
+		Assert.Contains("AlertConfirmLabel: OVERWRITE", printed);
+		Assert.Contains("AlertPrompt: The model you tried to overwrite is currently active.", Viewer.Do("click AlertConfirm"));
+		Assert.False(OpenGLTF.Instance.openingModel);
+
+		Open(Models.Gltf(Models.Folder(), "Other"));
+		Open(boxZip);
+		Viewer.Do("click AlertConfirm");
+		Assert.Equal(Path.Combine(OpenGLTF.Instance.DataPath, "Box"), OpenGLTF.Instance.activeObjectPath);
+		Assert.Equal(4, OpenGLTF.Instance.transform.childCount);
+
+		Open(boxZip);
+		Viewer.Do("click AlertReject");
+		Assert.Equal(Path.Combine(OpenGLTF.Instance.DataPath, "Box_1"), OpenGLTF.Instance.activeObjectPath);
+		Assert.Equal(5, OpenGLTF.Instance.transform.childCount);
+	}
+
+	[Fact]
+	public void ZippedBytesOpenIntoTheirOwnFolder() {
+		Viewer.Start();
+		string content = Models.Folder();
+		Models.Gltf(content, "Packed");
+		Open(Models.Gltf(Models.Folder(), "Before"));
+
+		OpenGLTF.Instance.OpenModel(File.ReadAllBytes(Models.Zip(Models.Folder(), "Packed", content)), "Packed");
+		Viewer.Do("", "set AdvancedSettings on", "click Save");
+		string unzipped = Path.Combine(OpenGLTF.Instance.DataPath, "Packed");
+		Assert.Equal("Packed", OpenGLTF.Instance.activeObjectName);
+		Assert.Equal(unzipped, OpenGLTF.Instance.activeObjectPath);
+		Assert.True(File.Exists(Path.Combine(unzipped, "Packed_VisualSettings.json")));
+	}
+
+	[Fact]
+	public void OtherFilesAndBrokenFilesGiveThePreviousModelBack() {
+		Viewer.Start();
+		GameObject defaultModel = OpenGLTF.Instance.activeObject;
+		string folder = Models.Folder();
+		File.WriteAllText(Path.Combine(folder, "notes.txt"), "not a model");
+
+		Assert.Contains("AlertPrompt: File is not a glTF, glb, or obj!", Open(Path.Combine(folder, "notes.txt")));
+		Assert.Equal(defaultModel, OpenGLTF.Instance.activeObject);
+		Assert.Equal(0, defaultModel.layer);
+
+		//a broken .gltf throws in the loader; the timeout gives up on it
+		Viewer.Do("set QualitySettings on", "set Timeout 1");
+		File.WriteAllText(Path.Combine(folder, "broken.gltf"), "{ not json");
+		string printed = Open(Path.Combine(folder, "broken.gltf")) + Viewer.Do("");
+		Assert.Contains("LoadingText: Loading", printed);
+		Assert.Contains("AlertPrompt: The selected model failed to load", printed);
+		Assert.Contains("[sound] onCancel 1", printed);
+		Assert.False(Viewer.Object("LoadingText").activeSelf);
+		Assert.Equal(defaultModel, OpenGLTF.Instance.activeObject);
+		Assert.Single(OpenGLTF.Instance.transform);
+
+		//an empty .obj is corrupted, even after a good one
+		Open(Models.Obj(folder, "Good"));
+		GameObject good = OpenGLTF.Instance.activeObject;
+		File.WriteAllText(Path.Combine(folder, "empty.obj"), "");
+		Assert.Contains("AlertPrompt: The file you attempted to load is corrupted.", Open(Path.Combine(folder, "empty.obj")));
+		Assert.Equal(good, OpenGLTF.Instance.activeObject);
+		Assert.Equal(2, OpenGLTF.Instance.transform.childCount);
+	}
+
+	[Fact]
+	public void ArrowsAndSideButtonsCycleAndRemoveTakesTheActiveModel() {
+		Viewer.Start();
+		GameObject defaultModel = OpenGLTF.Instance.activeObject;
+		Open(Models.Gltf(Models.Folder(), "Triangle"));
+		GameObject triangle = OpenGLTF.Instance.activeObject;
+
+		Assert.Contains("[sound] onCycleModel 1", Viewer.Do("key RightArrow"));
+		Assert.Equal(defaultModel, OpenGLTF.Instance.activeObject);
+		Assert.Equal("", OpenGLTF.Instance.activeObjectPath);
+		Viewer.Do("button LEFT");
+		Assert.Equal(triangle, OpenGLTF.Instance.activeObject);
+		Viewer.Do("button RIGHT", "key LeftArrow");
+		Assert.Equal(triangle, OpenGLTF.Instance.activeObject);
+
+		Assert.Contains("AlertPrompt: Are you sure you want to remove this model?", Viewer.Do("click Remove"));
+		Viewer.Do("click AlertReject");
+		Assert.Equal(2, OpenGLTF.Instance.transform.childCount);
+		Viewer.Do("click Remove", "click AlertConfirm");
+		Assert.Single(OpenGLTF.Instance.transform);
+		Assert.True(triangle == null);
+		Assert.Equal(defaultModel, OpenGLTF.Instance.activeObject);
+	}
+
+	[Fact]
+	public void AnimatedModelShowsAnimationControls() {
+		Viewer.Start();
+		Open(Models.Gltf(Models.Folder(), "Spinner", animated: true, specularGlossiness: true));
+		Animation animation = OpenGLTF.Instance.activeObject.GetComponent<Animation>();
+		AnimationState spin = animation["Spin"];
+		Assert.True(OpenGLTF.Instance.animated);
+		Assert.Equal(new Color(0, 1, 0, 1), OpenGLTF.Instance.activeObject.GetComponentInChildren<Renderer>().material.color);
+
+		Viewer.Do("set AdvancedSettings on", "click Tab3");
+		Assert.True(Viewer.Object("AnimationSettings").activeSelf);
+		Assert.False(Viewer.Object("TextureSettings").activeSelf);
+		Viewer.Do("set PlayAnimation off");
+		Assert.Equal(0f, spin.speed);
+		Viewer.Do("set AnimationSpeed 2");
+		Assert.Equal(0f, spin.speed);
+		Viewer.Do("set PlayAnimation on");
+		Assert.Equal(2f, spin.speed);
+		Viewer.Do("set AnimationSpeed 0.5");
+		Assert.Equal(0.5f, spin.speed);
+	}
+
+	[Fact]
+	public void ObjTextureMapsLoadAndClear() {
+		Viewer.Start();
+		string folder = Models.Folder();
+		Open(Models.Obj(folder, "Plane"));
+		string tga = Models.Tga(folder, "normal");
+		File.WriteAllBytes(Path.Combine(folder, "red.png"), Models.Png);
+		Material material = OpenGLTF.Instance.activeObject.GetComponentInChildren<Renderer>().material;
+		Viewer.Do("set AdvancedSettings on", "click Tab3", "click AlertConfirm");
+
+		Viewer.Dialog(Path.Combine(folder, "red.png"), tga, Path.Combine(folder, "red.png"));
+		Viewer.Do("click AlbedoMap", "click NormalMap", "click EmissiveMap");
+		Assert.Equal(2, material.mainTexture.height);
+		Assert.Equal(1, material.GetTexture("_BumpMap").height);
+		Assert.True(material.IsKeywordEnabled("_NORMALMAP"));
+		Assert.Equal(Color.white, material.GetColor("_EmissionColor"));
+		Assert.True(material.IsKeywordEnabled("_EMISSION"));
+
+		//a metallic material takes the specular map in its metallic-gloss slot
+		Viewer.Do("click Tab0", "set MetallicToggle on", "click Tab3");
+		Viewer.Dialog(tga);
+		Viewer.Do("click SpecularMap");
+		Assert.NotNull(material.GetTexture("_MetallicGlossMap"));
+		Assert.Null(material.GetTexture("_SpecGlossMap"));
+		Assert.Equal(2, material.mainTexture.height);
+
+		Viewer.Do("click ClearAlbedo", "click ClearSpecular", "click ClearEmissive", "click ClearNormal");
+		Assert.Null(material.mainTexture);
+		Assert.Null(material.GetTexture("_MetallicGlossMap"));
+		Assert.False(material.IsKeywordEnabled("_METALLICGLOSSMAP"));
+		Assert.Null(material.GetTexture("_EmissionMap"));
+		Assert.Equal(Color.black, material.GetColor("_EmissionColor"));
+		Assert.Null(material.GetTexture("_BumpMap"));
+		Assert.False(material.IsKeywordEnabled("_NORMALMAP"));
+	}
 }
