@@ -55,14 +55,14 @@ public static class Program {
 				ButtonManager.Press(Parse<ButtonType>(Word(words, 1)));
 				break;
 			case "click":
-				Button button = Usable<Button>(Word(words, 1));
+				Button button = Usable<Button>(Word(words, 1), words.Length > 2 ? (int)Number(words[2]) : 1);
 				if(button != null) {
 					Engine.MouseButtons.Add(0);
 					button.onClick.Invoke();
 				}
 				break;
 			case "set":
-				Selectable control = Usable<Selectable>(Word(words, 1));
+				Selectable control = Usable<Selectable>(Word(words, 1), 1);
 				string value = string.Join(" ", words, 2, words.Length - 2);
 				if(control is Toggle toggle)
 					toggle.isOn = value == "on";
@@ -85,11 +85,12 @@ public static class Program {
 		}
 	}
 
-	//a hidden or locked control takes nothing
-	private static T Usable<T>(string name) where T : Selectable {
-		T control = Scene.Find<T>(name);
-		if(control == null)
-			throw new FormatException("There is no " + typeof(T).Name.ToLower() + " named " + name + ".");
+	//the nth control of that name, in the scene's order; a hidden or locked control takes nothing
+	private static T Usable<T>(string name, int nth) where T : Selectable {
+		List<T> named = Engine.FindAll<T>().FindAll(each => each.name == name);
+		if(nth < 1 || nth > named.Count)
+			throw new FormatException("There is no " + typeof(T).Name.ToLower() + " named " + name + (nth > 1 ? " number " + nth : "") + ".");
+		T control = named[nth - 1];
 		if(!control.gameObject.activeInHierarchy)
 			Console.WriteLine(name + " is hidden.");
 		else if(!control.interactable)

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Text;
 
 /// <summary>
 /// Small model files for the tests: a triangle two wide and one high as .gltf (with its .bin and
@@ -70,6 +71,25 @@ static class Models {
 			File.WriteAllText(Path.Combine(folder, name + ".mtl"), mtl);
 			File.WriteAllBytes(Path.Combine(folder, "red.png"), Png);
 		}
+		return path;
+	}
+
+	/// <summary>
+	/// A row of flat 3x3-vertex patches in a folder of that name, a group (a mesh) each.
+	/// </summary>
+	public static string Grid(string name, int patches) {
+		string folder = Path.Combine(Folder(), name);
+		Directory.CreateDirectory(folder);
+		StringBuilder obj = new StringBuilder();
+		for(int i = 0; i < patches; i++) {
+			obj.Append("g Patch" + i + "\n");
+			for(int k = 0; k < 9; k++)
+				obj.Append("v " + (3 * i + k % 3) + " " + k / 3 + " 0\n");
+			foreach(int k in new[] { 0, 1, 3, 4 })
+				obj.Append("f " + (k - 9) + " " + (k - 8) + " " + (k - 5) + " " + (k - 6) + "\n");
+		}
+		string path = Path.Combine(folder, name + ".obj");
+		File.WriteAllText(path, obj.ToString());
 		return path;
 	}
 

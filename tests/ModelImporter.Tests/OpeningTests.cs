@@ -4,18 +4,13 @@ using UnityEngine.UI;
 using Xunit;
 
 public class OpeningTests {
-	private static string Open(string path) {
-		Viewer.Dialog(path);
-		return Viewer.Do("key LeftControl+O");
-	}
-
 	[Fact]
 	public void GltfAndGlbOpenAsNewScaledVisibleModels() {
 		Viewer.Start();
 		string folder = Models.Folder();
 		GameObject defaultModel = OpenGLTF.Instance.activeObject;
 
-		string printed = Open(Models.Gltf(folder, "Triangle"));
+		string printed = Viewer.Open(Models.Gltf(folder, "Triangle"));
 		GameObject model = OpenGLTF.Instance.activeObject;
 		Assert.Equal(2, OpenGLTF.Instance.transform.childCount);
 		Assert.Equal("Triangle", model.name);
@@ -38,7 +33,7 @@ public class OpeningTests {
 		Assert.Equal(0.25f, material.GetFloat("_Metallic"));
 		Assert.Equal(2, material.mainTexture.width);
 
-		Open(Models.Glb(Models.Folder(), "Binary"));
+		Viewer.Open(Models.Glb(Models.Folder(), "Binary"));
 		Assert.Equal(3, OpenGLTF.Instance.transform.childCount);
 		Assert.Equal("Binary", OpenGLTF.Instance.activeObject.name);
 	}
@@ -48,7 +43,7 @@ public class OpeningTests {
 		Viewer.Start();
 		string folder = Models.Folder();
 
-		Open(Models.Obj(folder, "Plane", "newmtl Paint\nKd 0 0 1\nmap_Kd red.png\n"));
+		Viewer.Open(Models.Obj(folder, "Plane", "newmtl Paint\nKd 0 0 1\nmap_Kd red.png\n"));
 		GameObject model = OpenGLTF.Instance.activeObject;
 		Assert.True(OpenGLTF.Instance.isOBJ);
 		Assert.Equal("Plane", model.name);
@@ -63,7 +58,7 @@ public class OpeningTests {
 		Assert.Equal(new Color(0, 0, 1, 1), material.color);
 		Assert.Equal(2, material.mainTexture.width);
 
-		string printed = Open(Models.Obj(Models.Folder(), "Bare"));
+		string printed = Viewer.Open(Models.Obj(Models.Folder(), "Bare"));
 		Assert.Contains("AlertPrompt: No .mtl file found.", printed);
 		material = OpenGLTF.Instance.activeObject.GetComponentInChildren<Renderer>().material;
 		Assert.Equal(Color.white, material.color);
@@ -77,7 +72,7 @@ public class OpeningTests {
 		Models.Gltf(content, "Box");
 		string boxZip = Models.Zip(zips, "Box", content);
 
-		Open(boxZip);
+		Viewer.Open(boxZip);
 		string unzipped = Path.Combine(OpenGLTF.Instance.DataPath, "Box");
 		Assert.Equal(unzipped, OpenGLTF.Instance.activeObjectPath);
 		Assert.True(File.Exists(Path.Combine(unzipped, "Box.gltf")));
@@ -85,11 +80,11 @@ public class OpeningTests {
 
 		string objContent = Models.Folder();
 		Models.Obj(objContent, "Plane", "newmtl Paint\nmap_Kd red.png\n");
-		Open(Models.Zip(zips, "PlaneZip", objContent));
+		Viewer.Open(Models.Zip(zips, "PlaneZip", objContent));
 		Assert.True(OpenGLTF.Instance.isOBJ);
 		Assert.Equal(Path.Combine(OpenGLTF.Instance.DataPath, "PlaneZip"), OpenGLTF.Instance.activeObjectPath);
 
-		Assert.Contains("AlertPrompt: Zip did not contain a gltf, glb, or obj!", Open(Models.Zip(zips, "Empty", Models.Folder())));
+		Assert.Contains("AlertPrompt: Zip did not contain a gltf, glb, or obj!", Viewer.Open(Models.Zip(zips, "Empty", Models.Folder())));
 		Assert.False(Directory.Exists(Path.Combine(OpenGLTF.Instance.DataPath, "Empty")));
 		Assert.True(OpenGLTF.Instance.isOBJ);
 		Assert.Equal(3, OpenGLTF.Instance.transform.childCount);
@@ -101,21 +96,21 @@ public class OpeningTests {
 		string content = Models.Folder();
 		Models.Gltf(content, "Box");
 		string boxZip = Models.Zip(Models.Folder(), "Box", content);
-		Open(boxZip);
+		Viewer.Open(boxZip);
 
-		string printed = Open(boxZip);
+		string printed = Viewer.Open(boxZip);
 		Assert.Contains("AlertPrompt: A model with the same name already exists.", printed);
 		Assert.Contains("AlertConfirmLabel: OVERWRITE", printed);
 		Assert.Contains("AlertPrompt: The model you tried to overwrite is currently active.", Viewer.Do("click AlertConfirm"));
 		Assert.False(OpenGLTF.Instance.openingModel);
 
-		Open(Models.Gltf(Models.Folder(), "Other"));
-		Open(boxZip);
+		Viewer.Open(Models.Gltf(Models.Folder(), "Other"));
+		Viewer.Open(boxZip);
 		Viewer.Do("click AlertConfirm");
 		Assert.Equal(Path.Combine(OpenGLTF.Instance.DataPath, "Box"), OpenGLTF.Instance.activeObjectPath);
 		Assert.Equal(4, OpenGLTF.Instance.transform.childCount);
 
-		Open(boxZip);
+		Viewer.Open(boxZip);
 		Viewer.Do("click AlertReject");
 		Assert.Equal(Path.Combine(OpenGLTF.Instance.DataPath, "Box_1"), OpenGLTF.Instance.activeObjectPath);
 		Assert.Equal(5, OpenGLTF.Instance.transform.childCount);
@@ -126,7 +121,7 @@ public class OpeningTests {
 		Viewer.Start();
 		string content = Models.Folder();
 		Models.Gltf(content, "Packed");
-		Open(Models.Gltf(Models.Folder(), "Before"));
+		Viewer.Open(Models.Gltf(Models.Folder(), "Before"));
 
 		OpenGLTF.Instance.OpenModel(File.ReadAllBytes(Models.Zip(Models.Folder(), "Packed", content)), "Packed");
 		Viewer.Do("", "set AdvancedSettings on", "click Save");
@@ -143,14 +138,14 @@ public class OpeningTests {
 		string folder = Models.Folder();
 		File.WriteAllText(Path.Combine(folder, "notes.txt"), "not a model");
 
-		Assert.Contains("AlertPrompt: File is not a glTF, glb, or obj!", Open(Path.Combine(folder, "notes.txt")));
+		Assert.Contains("AlertPrompt: File is not a glTF, glb, or obj!", Viewer.Open(Path.Combine(folder, "notes.txt")));
 		Assert.Equal(defaultModel, OpenGLTF.Instance.activeObject);
 		Assert.Equal(0, defaultModel.layer);
 
 		//a broken .gltf throws in the loader; the timeout gives up on it
 		Viewer.Do("set QualitySettings on", "set Timeout 1");
 		File.WriteAllText(Path.Combine(folder, "broken.gltf"), "{ not json");
-		string printed = Open(Path.Combine(folder, "broken.gltf")) + Viewer.Do("");
+		string printed = Viewer.Open(Path.Combine(folder, "broken.gltf")) + Viewer.Do("");
 		Assert.Contains("LoadingText: Loading", printed);
 		Assert.Contains("AlertPrompt: The selected model failed to load", printed);
 		Assert.Contains("[sound] onCancel 1", printed);
@@ -159,10 +154,10 @@ public class OpeningTests {
 		Assert.Single(OpenGLTF.Instance.transform);
 
 		//an empty .obj is corrupted, even after a good one
-		Open(Models.Obj(folder, "Good"));
+		Viewer.Open(Models.Obj(folder, "Good"));
 		GameObject good = OpenGLTF.Instance.activeObject;
 		File.WriteAllText(Path.Combine(folder, "empty.obj"), "");
-		Assert.Contains("AlertPrompt: The file you attempted to load is corrupted.", Open(Path.Combine(folder, "empty.obj")));
+		Assert.Contains("AlertPrompt: The file you attempted to load is corrupted.", Viewer.Open(Path.Combine(folder, "empty.obj")));
 		Assert.Equal(good, OpenGLTF.Instance.activeObject);
 		Assert.Equal(2, OpenGLTF.Instance.transform.childCount);
 	}
@@ -171,7 +166,7 @@ public class OpeningTests {
 	public void ArrowsAndSideButtonsCycleAndRemoveTakesTheActiveModel() {
 		Viewer.Start();
 		GameObject defaultModel = OpenGLTF.Instance.activeObject;
-		Open(Models.Gltf(Models.Folder(), "Triangle"));
+		Viewer.Open(Models.Gltf(Models.Folder(), "Triangle"));
 		GameObject triangle = OpenGLTF.Instance.activeObject;
 
 		Assert.Contains("[sound] onCycleModel 1", Viewer.Do("key RightArrow"));
@@ -194,7 +189,7 @@ public class OpeningTests {
 	[Fact]
 	public void AnimatedModelShowsAnimationControls() {
 		Viewer.Start();
-		Open(Models.Gltf(Models.Folder(), "Spinner", animated: true, specularGlossiness: true));
+		Viewer.Open(Models.Gltf(Models.Folder(), "Spinner", animated: true, specularGlossiness: true));
 		Animation animation = OpenGLTF.Instance.activeObject.GetComponent<Animation>();
 		AnimationState spin = animation["Spin"];
 		Assert.True(OpenGLTF.Instance.animated);
@@ -217,7 +212,7 @@ public class OpeningTests {
 	public void ObjTextureMapsLoadAndClear() {
 		Viewer.Start();
 		string folder = Models.Folder();
-		Open(Models.Obj(folder, "Plane"));
+		Viewer.Open(Models.Obj(folder, "Plane"));
 		string tga = Models.Tga(folder, "normal");
 		File.WriteAllBytes(Path.Combine(folder, "red.png"), Models.Png);
 		Material material = OpenGLTF.Instance.activeObject.GetComponentInChildren<Renderer>().material;

@@ -39,6 +39,12 @@ static class Viewer {
 		return output.ToString();
 	}
 
+	//Ctrl+O, with the path typed into the file dialog
+	public static string Open(string path) {
+		Dialog(path);
+		return Do("key LeftControl+O");
+	}
+
 	public static void Dialog(params string[] lines) {
 		Console.SetIn(new StringReader(string.Join("\n", lines) + "\n"));
 	}
