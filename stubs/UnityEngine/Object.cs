@@ -40,9 +40,6 @@ namespace UnityEngine {
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
 			return (T)Engine.Clone(original, null, false, position, rotation);
 		}
-		public static T Instantiate<T>(T original) where T : Object {
-			return (T)Engine.Clone(original, null, false, null, null);
-		}
 		//takes effect at the end of the frame
 		public static void Destroy(Object obj) {
 			Engine.QueueDestroy(obj);
@@ -53,14 +50,6 @@ namespace UnityEngine {
 					return found;
 			}
 			return null;
-		}
-		public static T[] FindObjectsOfType<T>() where T : Object {
-			List<T> found = new List<T>();
-			foreach(Component c in Engine.AllComponents(false)) {
-				if(c is T t)
-					found.Add(t);
-			}
-			return found.ToArray();
 		}
 	}
 
@@ -183,7 +172,6 @@ namespace UnityEngine {
 				Engine.EnabledChanged(this);
 			}
 		}
-		public bool isActiveAndEnabled { get { return m_Enabled && gameObject.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour {

@@ -167,10 +167,6 @@ namespace UnityEngine {
 			float v;
 			return Data.floats.TryGetValue(key, out v) ? v : defaultValue;
 		}
-		public static string GetString(string key, string defaultValue = "") {
-			string v;
-			return Data.strings.TryGetValue(key, out v) ? v : defaultValue;
-		}
 		public static void SetInt(string key, int value) { Remove(key); Data.ints[key] = value; Save(); }
 		public static void SetFloat(string key, float value) { Remove(key); Data.floats[key] = value; Save(); }
 		public static void SetString(string key, string value) { Remove(key); Data.strings[key] = value; Save(); }

@@ -193,7 +193,6 @@ namespace UnityEngine {
 			return floats.TryGetValue(name, out v) ? v : 0f;
 		}
 		public void SetFloat(string name, float value) { floats[name] = value; }
-		public int GetInt(string name) { return (int)GetFloat(name); }
 		public void SetInt(string name, int value) { floats[name] = value; }
 		public Texture GetTexture(string name) {
 			Texture t;
@@ -233,7 +232,6 @@ namespace UnityEngine {
 			this.height = height;
 			pixels = new Color32[width * height];
 		}
-		public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
 		public void SetPixels32(Color32[] colors) {
 			if(colors.Length != pixels.Length)
 				throw new ArgumentException("Array size must be at least width*height");
