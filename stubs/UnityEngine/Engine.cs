@@ -390,8 +390,7 @@ namespace UnityEngine {
 		private static void CopyFields(Component from, Component to, Dictionary<object, object> map) {
 			for(Type t = from.GetType(); t != typeof(Component); t = t.BaseType) {
 				foreach(FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					bool serialized = (f.IsPublic && !f.IsDefined(typeof(NonSerializedAttribute))) || f.IsDefined(typeof(SerializeField), false);
-					if(serialized && !f.IsInitOnly)
+					if(SerializeField.IsSerialized(f) && !f.IsInitOnly)
 						f.SetValue(to, CopyValue(f.GetValue(from), map));
 				}
 			}

@@ -10,7 +10,12 @@ using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine {
 	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class SerializeField : Attribute { }
+	public sealed class SerializeField : Attribute {
+		//what the engine saves of an object: its public fields not marked [NonSerialized], and the ones marked [SerializeField]
+		internal static bool IsSerialized(FieldInfo f) {
+			return (f.IsPublic && !f.IsDefined(typeof(NonSerializedAttribute))) || f.IsDefined(typeof(SerializeField));
+		}
+	}
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class RangeAttribute : Attribute {
@@ -181,7 +186,7 @@ namespace UnityEngine {
 			protected override List<MemberInfo> GetSerializableMembers(Type type) {
 				List<MemberInfo> members = new List<MemberInfo>();
 				foreach(FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
-					if((f.IsPublic && !f.IsDefined(typeof(NonSerializedAttribute))) || f.IsDefined(typeof(SerializeField)))
+					if(SerializeField.IsSerialized(f))
 						members.Add(f);
 				}
 				return members;
