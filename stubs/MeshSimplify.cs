@@ -64,20 +64,22 @@ public class RuntimeMeshSimplifier : MonoBehaviour {
 		Bounds bounds = source.bounds;
 		float largest = Mathf.Max(bounds.size.x, Mathf.Max(bounds.size.y, bounds.size.z));
 		float low = 0, high = largest * 1.01f + 1e-6f;
-		int[] cells = Cells(vertices, bounds.min, high);
+		int count;
+		int[] cells = Cells(vertices, bounds.min, high, out count);
 		for(int step = 0; step < 24; step++) {
 			float size = (low + high) / 2;
-			int[] tried = Cells(vertices, bounds.min, size);
-			if(Count(tried) <= target) {
+			int triedCount;
+			int[] tried = Cells(vertices, bounds.min, size, out triedCount);
+			if(triedCount <= target) {
 				high = size;
 				cells = tried;
+				count = triedCount;
 			}
 			else {
 				low = size;
 			}
 		}
 
-		int count = Count(cells);
 		Vector3[] sums = new Vector3[count], normalSums = new Vector3[count];
 		Vector2[] uvSums = new Vector2[count];
 		int[] members = new int[count];
@@ -119,8 +121,8 @@ public class RuntimeMeshSimplifier : MonoBehaviour {
 		return mesh;
 	}
 
-	//the cell of each vertex, cells numbered in the order they are first met
-	private static int[] Cells(Vector3[] vertices, Vector3 min, float size) {
+	//the cell of each vertex, cells numbered in the order they are first met; count is how many
+	private static int[] Cells(Vector3[] vertices, Vector3 min, float size, out int count) {
 		Dictionary<(int, int, int), int> numbers = new Dictionary<(int, int, int), int>();
 		int[] cells = new int[vertices.Length];
 		for(int v = 0; v < vertices.Length; v++) {
@@ -133,13 +135,7 @@ public class RuntimeMeshSimplifier : MonoBehaviour {
 			}
 			cells[v] = number;
 		}
+		count = numbers.Count;
 		return cells;
-	}
-
-	private static int Count(int[] cells) {
-		int count = 0;
-		foreach(int c in cells)
-			count = Mathf.Max(count, c + 1);
-		return count;
 	}
 }
