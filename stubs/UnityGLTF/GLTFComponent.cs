@@ -96,7 +96,8 @@ namespace UnityGLTF {
 		}
 
 		private static Material MakeMaterial(Gltf.Material source, Texture2D[] textures) {
-			bool specularGlossiness = source.FindChannel("SpecularGlossiness").HasValue;
+			Gltf.MaterialChannel? specular = source.FindChannel("SpecularGlossiness"), metallicRoughness = source.FindChannel("MetallicRoughness");
+			bool specularGlossiness = specular.HasValue;
 			Material material = new Material(Shader.Find(specularGlossiness ? "GLTF/PbrSpecularGlossiness" : "GLTF/PbrMetallicRoughness")) { name = source.Name };
 			Gltf.MaterialChannel? baseColor = source.FindChannel(specularGlossiness ? "Diffuse" : "BaseColor");
 			if(baseColor.HasValue) {
@@ -107,12 +108,11 @@ namespace UnityGLTF {
 			}
 			if(specularGlossiness) {
 				material.SetFloat("_Metallic", 0);
-				material.SetFloat("_Glossiness", source.FindChannel("SpecularGlossiness").Value.GetFactor("GlossinessFactor"));
+				material.SetFloat("_Glossiness", specular.Value.GetFactor("GlossinessFactor"));
 			}
-			else if(source.FindChannel("MetallicRoughness").HasValue) {
-				Gltf.MaterialChannel metallicRoughness = source.FindChannel("MetallicRoughness").Value;
-				material.SetFloat("_Metallic", metallicRoughness.GetFactor("MetallicFactor"));
-				material.SetFloat("_Glossiness", 1 - metallicRoughness.GetFactor("RoughnessFactor"));
+			else if(metallicRoughness.HasValue) {
+				material.SetFloat("_Metallic", metallicRoughness.Value.GetFactor("MetallicFactor"));
+				material.SetFloat("_Glossiness", 1 - metallicRoughness.Value.GetFactor("RoughnessFactor"));
 			}
 			return material;
 		}
