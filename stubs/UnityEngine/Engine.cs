@@ -19,11 +19,7 @@ namespace UnityEngine {
 		/// </summary>
 		public static readonly HashSet<KeyCode> Keys = new HashSet<KeyCode>();
 		public static readonly HashSet<int> MouseButtons = new HashSet<int>();
-		public static Vector3 MousePosition;
-		/// <summary>
-		/// Every exception a message or a coroutine threw since the scene was cleared.
-		/// </summary>
-		public static readonly List<Exception> Exceptions = new List<Exception>();
+		private static Vector3 MousePosition;
 
 		/// <summary>
 		/// Runs one frame: Start where due, Update, coroutines, LateUpdate, end-of-frame
@@ -70,7 +66,6 @@ namespace UnityEngine {
 			roots.Clear();
 			coroutines.Clear();
 			destroyQueue.Clear();
-			Exceptions.Clear();
 			Keys.Clear();
 			MouseButtons.Clear();
 			MousePosition = Vector3.zero;
@@ -157,7 +152,6 @@ namespace UnityEngine {
 		}
 
 		public static void Report(Exception e) {
-			Exceptions.Add(e);
 			Console.Error.WriteLine(e.GetType().Name + ": " + e.Message + Environment.NewLine + e.StackTrace);
 		}
 

@@ -14,7 +14,6 @@ namespace UnityEngine {
 		public static float Round(float v) { return (float)Math.Round(v, MidpointRounding.ToEven); }
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }
-		public static float Sqrt(float v) { return (float)Math.Sqrt(v); }
 		public static float Sign(float v) { return v >= 0f ? 1f : -1f; }
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 	}

@@ -60,7 +60,6 @@ namespace UnityEngine {
 		internal bool isAsset;
 		public int layer;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) {
 			this.name = name;
 			Transform t = new Transform();
@@ -149,9 +148,6 @@ namespace UnityEngine {
 		public T GetComponent<T>() {
 			return gameObject.GetComponent<T>();
 		}
-		public Component GetComponent(Type type) {
-			return gameObject.GetComponent(type);
-		}
 		public T GetComponentInChildren<T>(bool includeInactive = true) {
 			return gameObject.GetComponentInChildren<T>(includeInactive);
 		}
@@ -180,10 +176,6 @@ namespace UnityEngine {
 		}
 		public void StopCoroutine(IEnumerator routine) {
 			Engine.StopCoroutines(this, routine);
-		}
-		public void StopCoroutine(Coroutine routine) {
-			if(routine != null)
-				Engine.StopCoroutines(this, routine.routine);
 		}
 		public void StopAllCoroutines() {
 			Engine.StopCoroutines(this, null);

@@ -123,7 +123,7 @@ namespace UnityEngine {
 				return tex;
 			}
 		}
-		//decodes PNG or JPEG into the texture, resizing it
+		//decodes the image into the texture, resizing it
 		public void LoadImageIntoTexture(Texture2D tex) {
 			if(!tex.LoadImage(bytes))
 				Debug.LogError("Could not decode " + url);

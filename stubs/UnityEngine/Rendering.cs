@@ -75,17 +75,13 @@ namespace UnityEngine {
 		[SerializeField]
 		private Mesh m_Mesh;
 		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
-		public Mesh mesh { get { return m_Mesh; } set { m_Mesh = value; } }
 	}
 
 	public class Renderer : Component {
 		[SerializeField]
 		private Material[] m_Materials = new Material[0];
-		[SerializeField]
-		private bool m_Enabled = true;
 		private bool instanced;
 
-		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 		public Material[] sharedMaterials {
 			get { return (Material[])m_Materials.Clone(); }
 			set { m_Materials = (Material[])value.Clone(); instanced = false; }
@@ -100,11 +96,9 @@ namespace UnityEngine {
 		/// </summary>
 		public Material[] materials {
 			get { MakeOwnCopies(); return (Material[])m_Materials.Clone(); }
-			set { m_Materials = (Material[])value.Clone(); instanced = true; }
 		}
 		public Material material {
 			get { MakeOwnCopies(); return m_Materials.Length > 0 ? m_Materials[0] : null; }
-			set { materials = new Material[] { value }; }
 		}
 		private void MakeOwnCopies() {
 			if(instanced)
@@ -239,7 +233,7 @@ namespace UnityEngine {
 		}
 		public void Apply() { }
 
-		//decodes a PNG, JPEG or TGA image into this texture, resizing it; bottom row first, as the engine keeps them
+		//decodes an image of any format StbImageSharp reads into this texture, resizing it; bottom row first, as the engine keeps them
 		internal bool LoadImage(byte[] data) {
 			ImageResult image;
 			try {

@@ -24,7 +24,6 @@ namespace UnityEngine.Events {
 		public void RemoveAllListeners() { runtime.Clear(); }
 
 		protected void AddRuntime(Delegate call) { runtime.Add(call); }
-		protected void RemoveRuntime(Delegate call) { runtime.Remove(call); }
 		protected void AddPersistent(Delegate call) {
 			persistent.Add(call);
 			states.Add(UnityEventCallState.RuntimeOnly);
@@ -51,7 +50,6 @@ namespace UnityEngine.Events {
 
 	public class UnityEvent : UnityEventBase {
 		public void AddListener(UnityAction call) { AddRuntime(call); }
-		public void RemoveListener(UnityAction call) { RemoveRuntime(call); }
 		public void AddPersistentListener(UnityAction call) { AddPersistent(call); }
 		public void Invoke() {
 			foreach(Delegate call in Calls())
@@ -60,8 +58,6 @@ namespace UnityEngine.Events {
 	}
 
 	public class UnityEvent<T0> : UnityEventBase {
-		public void AddListener(UnityAction<T0> call) { AddRuntime(call); }
-		public void RemoveListener(UnityAction<T0> call) { RemoveRuntime(call); }
 		public void AddPersistentListener(UnityAction<T0> call) { AddPersistent(call); }
 		public void Invoke(T0 arg0) {
 			foreach(Delegate call in Calls())
@@ -80,7 +76,7 @@ namespace UnityEngine.UI {
 	public class Button : Selectable {
 		[SerializeField]
 		private UnityEvent m_OnClick = new UnityEvent();
-		public UnityEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+		public UnityEvent onClick { get { return m_OnClick; } }
 	}
 
 	public class Toggle : Selectable {

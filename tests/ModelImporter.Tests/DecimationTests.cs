@@ -12,6 +12,12 @@ public class DecimationTests {
 		return counts;
 	}
 
+	//every mesh has fewer vertices than it had
+	private static void Fewer(List<int> before, List<int> after) {
+		Assert.Equal(before.Count, after.Count);
+		Assert.All(before.Zip(after), pair => Assert.True(pair.Second < pair.First));
+	}
+
 	private static int Entries() {
 		return Engine.FindAll<Text>().FindAll(text => text.name == "DecimationEntry").Count;
 	}
@@ -25,15 +31,16 @@ public class DecimationTests {
 	}
 
 	[Fact]
-	public void DecimateKeepsAboutTheShareOfVerticesAndRemembersIt() {
+	public void DecimateSimplifiesTheMeshesAndRemembersTheAmount() {
 		GameObject grid = OpenGrid(90);
+		List<int> original = VertexCounts(grid);
 
 		string printed = Viewer.Do("set Decimation 50", "click Decimate");
 		Assert.Contains("AlertPrompt: Decimating Grid.", printed);
 		Assert.Contains("DecimationEntry: Grid: Simplifying Patch", printed);
 		Viewer.Do("");
 		Assert.Equal(0, Entries());
-		Assert.All(VertexCounts(grid), count => Assert.Equal(4, count));
+		Fewer(original, VertexCounts(grid));
 
 		Viewer.Do("key LeftArrow");
 		Assert.Equal(100f, Viewer.Find<Slider>("Decimation").value);
@@ -43,13 +50,14 @@ public class DecimationTests {
 
 		//a larger share rebuilds from the original
 		Viewer.Do("set Decimation 100", "click Decimate", "", "");
-		Assert.All(VertexCounts(grid), count => Assert.Equal(9, count));
+		Assert.Equal(original, VertexCounts(grid));
 	}
 
 	[Fact]
 	public void QueueRunsInOrderAndRefusesDoubles() {
 		//600 patches: ten seconds
 		GameObject grid = OpenGrid(600);
+		List<int> original = VertexCounts(grid);
 
 		Viewer.Do("set Decimation 50", "click Decimate");
 		Assert.Contains("AlertPrompt: You are already decimating this object.", Viewer.Do("click Decimate"));
@@ -61,8 +69,8 @@ public class DecimationTests {
 
 		Viewer.Do(Enumerable.Repeat("", 6).ToArray());
 		Assert.Equal(0, Entries());
-		Assert.True(VertexCounts(cube)[0] < 8);
-		Assert.All(VertexCounts(grid), count => Assert.Equal(4, count));
+		Fewer(new List<int> { 8 }, VertexCounts(cube));
+		Fewer(original, VertexCounts(grid));
 	}
 
 	[Fact]

@@ -75,7 +75,7 @@ public class DisplayAndHandsTests {
 		Viewer.Do("pinch Left", "pinch Right", "move Left -1 0 0");
 		//the midpoint of the palms moved a quarter to the left; the scale vector grows by at most 0.1 a second
 		Assert.Equal(-0.25f, holder.position.x, 3);
-		Assert.Equal(1f + 0.1f / Mathf.Sqrt(3), holder.localScale.x, 3);
+		Assert.Equal(1f + 0.1f / (float)System.Math.Sqrt(3), holder.localScale.x, 3);
 		Assert.Equal(0f, holder.eulerAngles.y, 3);
 	}
 

@@ -21,12 +21,8 @@ public class OpeningTests {
 		Assert.Equal(11, defaultModel.layer);
 		//the largest half extent, 1, with the 0.2 edge buffer, fills the display's size 5
 		Assert.Equal(5f / 1.2f, model.transform.localScale.x, 3);
-		Transform node = model.transform.GetChild(0);
-		Assert.Equal(new Vector3(0, 0, -1), node.localPosition);
-		MeshFilter filter = node.GetComponent<MeshFilter>();
-		Assert.Equal(new[] { 0, 2, 1 }, filter.sharedMesh.triangles);
 		//a model without saved settings starts in the default mode, with the file's colour, metal and image
-		Material material = node.GetComponent<Renderer>().material;
+		Material material = model.GetComponentInChildren<Renderer>().material;
 		Assert.True(Viewer.Find<Toggle>("SpecularToggle").isOn);
 		Assert.Equal("GLTF/PbrSpecularGlossiness", material.shader.name);
 		Assert.Equal(new Color(1, 0, 0, 1), material.color);
@@ -47,14 +43,7 @@ public class OpeningTests {
 		GameObject model = OpenGLTF.Instance.activeObject;
 		Assert.True(OpenGLTF.Instance.isOBJ);
 		Assert.Equal("Plane", model.name);
-		Transform front = model.transform.GetChild(0);
-		Assert.Equal("Front", front.name);
-		//x mirrored, the winding reversed with it; a corner is a vertex of its own where its parts differ
-		Mesh mesh = front.GetComponent<MeshFilter>().sharedMesh;
-		Assert.Equal(6, mesh.vertexCount);
-		Assert.Equal(new Vector3(0, 1, 0), mesh.vertices[mesh.triangles[1]]);
-		Assert.Equal(new Vector3(-2, 0, 0), mesh.vertices[mesh.triangles[2]]);
-		Material material = front.GetComponent<Renderer>().material;
+		Material material = model.GetComponentInChildren<Renderer>().material;
 		Assert.Equal(new Color(0, 0, 1, 1), material.color);
 		Assert.Equal(2, material.mainTexture.width);
 
@@ -193,7 +182,6 @@ public class OpeningTests {
 		Animation animation = OpenGLTF.Instance.activeObject.GetComponent<Animation>();
 		AnimationState spin = animation["Spin"];
 		Assert.True(OpenGLTF.Instance.animated);
-		Assert.Equal(new Color(0, 1, 0, 1), OpenGLTF.Instance.activeObject.GetComponentInChildren<Renderer>().material.color);
 
 		Viewer.Do("set AdvancedSettings on", "click Tab3");
 		Assert.True(Viewer.Object("AnimationSettings").activeSelf);

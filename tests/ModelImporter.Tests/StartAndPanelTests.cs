@@ -31,14 +31,17 @@ public class StartAndPanelTests {
 		Assert.Equal(Quilt.GetPreset(Quilt.Preset.PortraitMedium), Holoplay.Instance.quiltSettings);
 		Assert.Equal(0.75f, Holoplay.Instance.nearClipFactor);
 
+		PlayerPrefs.SetInt("GraphicsLevel", 2);
+		Viewer.Restart();
+		Assert.Equal(Quilt.GetPreset(Quilt.Preset.PortraitHigh), Holoplay.Instance.quiltSettings);
+
 		//an 8K display always starts at the highest level
 		PlayerPrefs.SetInt("GraphicsLevel", 0);
-		Viewer.Restart();
-		Assert.Equal(Quilt.GetPreset(Quilt.Preset.PortraitLow), Holoplay.Instance.quiltSettings);
 		System.Environment.SetEnvironmentVariable("HOLOPLAY_SERIAL", "LKG-8K-0001");
 		Viewer.Restart();
 		Assert.True(Viewer.Find<Toggle>("Quality2").isOn);
-		Assert.Equal(Quilt.GetPreset(Quilt.Preset.EightKHigh), Holoplay.Instance.quiltSettings);
+		Viewer.Do("set QualitySettings on", "set Quality1 on");
+		Assert.Equal(Quilt.GetPreset(Quilt.Preset.EightKMedium), Holoplay.Instance.quiltSettings);
 	}
 
 	[Fact]

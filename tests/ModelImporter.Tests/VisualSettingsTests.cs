@@ -108,14 +108,14 @@ public class VisualSettingsTests {
 
 	[Fact]
 	public void QualityOptimizationAndTimeoutOutliveTheScene() {
-		Viewer.Start();
+		Viewer.Start("LKG-PORT-0001");
 		Viewer.Do("set QualitySettings on", "set Quality2 on", "set Optimization3 on", "set Timeout 45", "set UseTimeout off");
 		Assert.False(Viewer.Find<Toggle>("Quality1").isOn);
-		Assert.Equal(Quilt.GetPreset(Quilt.Preset.FourKHigh), Holoplay.Instance.quiltSettings);
+		Assert.Equal(Quilt.GetPreset(Quilt.Preset.PortraitHigh), Holoplay.Instance.quiltSettings);
 
 		Viewer.Restart();
 		Assert.True(Viewer.Find<Toggle>("Quality2").isOn);
-		Assert.Equal(Quilt.GetPreset(Quilt.Preset.FourKHigh), Holoplay.Instance.quiltSettings);
+		Assert.Equal(Quilt.GetPreset(Quilt.Preset.PortraitHigh), Holoplay.Instance.quiltSettings);
 		Assert.True(Viewer.Find<Toggle>("Optimization3").isOn);
 		Assert.Equal(Holoplay.ViewInterpolationType.Every8th, Holoplay.Instance.viewInterpolation);
 		Assert.Equal(45f, Viewer.Find<Slider>("Timeout").value);
