@@ -1,6 +1,7 @@
 // The engine's part at a console: builds the scene, runs one simulated second, then takes the
 // user's input a line at a time (README lists the lines). Each line goes into the first frame of
-// the next simulated second; after it, each active text that changed is printed as "Name: text".
+// the next simulated second; after it, each active text that changed is printed as "Name: text"
+// (a text that was hidden counts as changed when it shows again).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -64,12 +65,16 @@ public static class Program {
 			case "set":
 				Selectable control = Usable<Selectable>(Word(words, 1), 1);
 				string value = string.Join(" ", words, 2, words.Length - 2);
+				if(control != null)
+					Engine.MouseButtons.Add(0);
 				if(control is Toggle toggle)
 					toggle.isOn = value == "on";
 				else if(control is Slider slider)
 					slider.value = Number(value);
-				else if(control is InputField field)
+				else if(control is InputField field) {
 					field.text = value;
+					field.onEndEdit.Invoke(field.text);
+				}
 				break;
 			case "pinch":
 				LeapControls.Instance.StartPinch(Hand(Word(words, 1)));
@@ -78,7 +83,10 @@ public static class Program {
 				LeapControls.Instance.StopPinch(Hand(Word(words, 1)));
 				break;
 			case "move":
-				Hand(Word(words, 1)).transform.position = new Vector3(Number(Word(words, 2)), Number(Word(words, 3)), Number(Word(words, 4)));
+				Hand(Word(words, 1)).transform.position = Vector(words);
+				break;
+			case "turn":
+				Hand(Word(words, 1)).transform.eulerAngles = Vector(words);
 				break;
 			default:
 				throw new FormatException("Unknown input: " + string.Join(" ", words));
@@ -113,6 +121,11 @@ public static class Program {
 		return words[index];
 	}
 
+	//the line's third to fifth words
+	private static Vector3 Vector(string[] words) {
+		return new Vector3(Number(Word(words, 2)), Number(Word(words, 3)), Number(Word(words, 4)));
+	}
+
 	private static float Number(string word) {
 		float number;
 		if(!float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
@@ -133,7 +146,9 @@ public static class Program {
 		foreach(Text text in Engine.FindAll<Text>()) {
 			string last;
 			shown.TryGetValue(text, out last);
-			if(text.gameObject.activeInHierarchy && text.text != (last ?? "")) {
+			if(!text.gameObject.activeInHierarchy)
+				shown.Remove(text);
+			else if(text.text != (last ?? "")) {
 				shown[text] = text.text;
 				Console.WriteLine(text.name + ": " + text.text);
 			}

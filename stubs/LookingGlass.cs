@@ -1,7 +1,6 @@
 // Stand-in for the holographic display's SDK (namespace LookingGlass): the camera rig, its quilt
 // presets, the hardware buttons and the recorder. Nothing is rendered; the device prints what it does.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace LookingGlass {
@@ -71,10 +70,10 @@ namespace LookingGlass {
 
 	public enum ButtonType { SQUARE, LEFT, RIGHT, CIRCLE }
 
+	//the display's buttons are a joystick's buttons to the engine, so a press counts as any key
 	public class ButtonManager {
 		private static ButtonManager instance;
 		public static ButtonManager Instance { get { return instance ?? (instance = new ButtonManager()); } }
-		private static readonly Dictionary<ButtonType, int> pressedInFrame = new Dictionary<ButtonType, int>();
 
 		public bool emulateWithKeyboard = true;
 
@@ -82,12 +81,11 @@ namespace LookingGlass {
 		/// The stand-in's own call for the host: the button is pressed in the next frame.
 		/// </summary>
 		public static void Press(ButtonType button) {
-			pressedInFrame[button] = Time.frameCount + 1;
+			Engine.Keys.Add(KeyCode.JoystickButton0 + (int)button);
 		}
 
 		public static bool GetButtonDown(ButtonType button) {
-			int frame;
-			return pressedInFrame.TryGetValue(button, out frame) && frame == Time.frameCount;
+			return Input.GetKeyDown(KeyCode.JoystickButton0 + (int)button);
 		}
 	}
 

@@ -1,4 +1,4 @@
-// Stand-in for the mesh-simplification asset: a small vertex-clustering simplifier. The first run
+// Stand-in for the mesh-simplification asset: a small edge-collapse simplifier. The first run
 // keeps the original of every mesh under its object; each run rebuilds every mesh from its
 // original, keeping about the given share of its vertices, a frame per mesh.
 using System.Collections;
@@ -54,31 +54,15 @@ public class RuntimeMeshSimplifier : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// A grid over the mesh's bounds, its cells as small as keeps the occupied ones within the
-	/// target; each occupied cell becomes one vertex, the mean of the vertices in it, and a triangle
-	/// whose corners fall into fewer than three cells is dropped.
+	/// Merges the vertices at the two ends of the shortest edge into one, at the mean of the
+	/// vertices merged into them, until about the given share of the vertices is left or no edge
+	/// is; a triangle whose corners fall into fewer than three merged vertices is dropped. A mesh
+	/// with triangles keeps at least three vertices, and so a triangle, unless the share is 0.
 	/// </summary>
 	private static Mesh Cluster(Mesh source, float amount) {
 		Vector3[] vertices = source.vertices;
-		int target = Mathf.Max(1, Mathf.RoundToInt(vertices.Length * amount));
-		Bounds bounds = source.bounds;
-		float largest = Mathf.Max(bounds.size.x, Mathf.Max(bounds.size.y, bounds.size.z));
-		float low = 0, high = largest * 1.01f + 1e-6f;
 		int count;
-		int[] cells = Cells(vertices, bounds.min, high, out count);
-		for(int step = 0; step < 24; step++) {
-			float size = (low + high) / 2;
-			int triedCount;
-			int[] tried = Cells(vertices, bounds.min, size, out triedCount);
-			if(triedCount <= target) {
-				high = size;
-				cells = tried;
-				count = triedCount;
-			}
-			else {
-				low = size;
-			}
-		}
+		int[] cells = Collapse(vertices, source.triangles, amount, out count);
 
 		Vector3[] sums = new Vector3[count], normalSums = new Vector3[count];
 		Vector2[] uvSums = new Vector2[count];
@@ -121,21 +105,76 @@ public class RuntimeMeshSimplifier : MonoBehaviour {
 		return mesh;
 	}
 
-	//the cell of each vertex, cells numbered in the order they are first met; count is how many
-	private static int[] Cells(Vector3[] vertices, Vector3 min, float size, out int count) {
-		Dictionary<(int, int, int), int> numbers = new Dictionary<(int, int, int), int>();
-		int[] cells = new int[vertices.Length];
+	//the merged vertex of each vertex, numbered in the order they are first met; count is how many
+	private static int[] Collapse(Vector3[] vertices, int[] triangles, float amount, out int count) {
+		int target = Mathf.RoundToInt(vertices.Length * amount);
+		if(amount > 0 && triangles.Length > 0)
+			target = Mathf.Max(target, 3);
+		int[] into = new int[vertices.Length], members = new int[vertices.Length], version = new int[vertices.Length];
+		Vector3[] sums = (Vector3[])vertices.Clone();
+		HashSet<int>[] neighbours = new HashSet<int>[vertices.Length];
 		for(int v = 0; v < vertices.Length; v++) {
-			Vector3 p = (vertices[v] - min) / size;
-			(int, int, int) key = (Mathf.FloorToInt(p.x), Mathf.FloorToInt(p.y), Mathf.FloorToInt(p.z));
-			int number;
-			if(!numbers.TryGetValue(key, out number)) {
-				number = numbers.Count;
-				numbers[key] = number;
-			}
-			cells[v] = number;
+			into[v] = v;
+			members[v] = 1;
+			neighbours[v] = new HashSet<int>();
 		}
-		count = numbers.Count;
+		for(int t = 0; t + 2 < triangles.Length; t += 3) {
+			for(int k = 0; k < 3; k++) {
+				int a = triangles[t + k], b = triangles[t + (k + 1) % 3];
+				if(a != b) {
+					neighbours[a].Add(b);
+					neighbours[b].Add(a);
+				}
+			}
+		}
+		//an edge is out of date once either end has merged again
+		PriorityQueue<(int a, int b, int versionA, int versionB), float> edges = new PriorityQueue<(int, int, int, int), float>();
+		void Push(int a, int b) {
+			edges.Enqueue((a, b, version[a], version[b]), (sums[a] / members[a] - sums[b] / members[b]).sqrMagnitude);
+		}
+		for(int a = 0; a < vertices.Length; a++) {
+			foreach(int b in neighbours[a]) {
+				if(a < b)
+					Push(a, b);
+			}
+		}
+		count = vertices.Length;
+		(int a, int b, int versionA, int versionB) edge;
+		float length;
+		while(count > target && edges.TryDequeue(out edge, out length)) {
+			int keep = edge.a, gone = edge.b;
+			if(version[keep] != edge.versionA || version[gone] != edge.versionB)
+				continue;
+			sums[keep] += sums[gone];
+			members[keep] += members[gone];
+			into[gone] = keep;
+			version[keep]++;
+			version[gone]++;
+			count--;
+			neighbours[keep].Remove(gone);
+			foreach(int other in neighbours[gone]) {
+				if(other == keep)
+					continue;
+				neighbours[other].Remove(gone);
+				neighbours[other].Add(keep);
+				neighbours[keep].Add(other);
+			}
+			foreach(int other in neighbours[keep])
+				Push(keep, other);
+		}
+
+		int[] numbers = new int[vertices.Length], cells = new int[vertices.Length];
+		count = 0;
+		for(int v = 0; v < vertices.Length; v++)
+			numbers[v] = -1;
+		for(int v = 0; v < vertices.Length; v++) {
+			int merged = v;
+			while(into[merged] != merged)
+				merged = into[merged];
+			if(numbers[merged] < 0)
+				numbers[merged] = count++;
+			cells[v] = numbers[merged];
+		}
 		return cells;
 	}
 }

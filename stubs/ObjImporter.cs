@@ -58,46 +58,53 @@ public static class ObjImporter {
 			string[] words = Words(lines[l]);
 			if(words.Length == 0)
 				continue;
-			switch(words[0]) {
-				case "v":
-					Vector3 p = Vector3.Scale(Vector(words), scale);
-					positions.Add(rotate * (usesRightHanded ? p : new Vector3(-p.x, p.y, p.z)) + translate);
-					break;
-				case "vn":
-					Vector3 n = Vector(words);
-					normals.Add(rotate * (usesRightHanded ? n : new Vector3(-n.x, n.y, n.z)));
-					break;
-				case "vt":
-					uvs.Add(new Vector2(Number(words[1]), words.Length > 2 ? Number(words[2]) : 0));
-					break;
-				case "o":
-				case "g":
-					if(gameObjectPerGrp)
-						groups.Add(new Group { name = words.Length > 1 ? string.Join(" ", words, 1, words.Length - 1) : "group" + groups.Count });
-					break;
-				case "usemtl":
-					material = words.Length > 1 ? words[1] : "default";
-					break;
-				case "f":
-					Group group = groups[groups.Count - 1];
-					string key = subMeshPerGrp ? material : "all";
-					int section = group.materials.IndexOf(key);
-					if(section < 0) {
-						group.materials.Add(key);
-						group.faces.Add(new List<int[]>());
-						section = group.materials.Count - 1;
-					}
-					List<int[]> corners = new List<int[]>();
-					for(int i = 1; i < words.Length; i++)
-						corners.Add(Corner(words[i], positions.Count, uvs.Count, normals.Count));
-					//a polygon is fanned into triangles
-					for(int i = 1; i + 1 < corners.Count; i++) {
-						group.faces[section].Add(corners[0]);
-						group.faces[section].Add(usesRightHanded ? corners[i] : corners[i + 1]);
-						group.faces[section].Add(usesRightHanded ? corners[i + 1] : corners[i]);
-						anyFace = true;
-					}
-					break;
+			//a file it cannot read gives no object
+			try {
+				switch(words[0]) {
+					case "v":
+						Vector3 p = Vector3.Scale(Vector(words), scale);
+						positions.Add(rotate * (usesRightHanded ? p : new Vector3(-p.x, p.y, p.z)) + translate);
+						break;
+					case "vn":
+						Vector3 n = Vector(words);
+						normals.Add(rotate * (usesRightHanded ? n : new Vector3(-n.x, n.y, n.z)));
+						break;
+					case "vt":
+						uvs.Add(new Vector2(Number(words[1]), words.Length > 2 ? Number(words[2]) : 0));
+						break;
+					case "o":
+					case "g":
+						if(gameObjectPerGrp)
+							groups.Add(new Group { name = words.Length > 1 ? string.Join(" ", words, 1, words.Length - 1) : "group" + groups.Count });
+						break;
+					case "usemtl":
+						material = words.Length > 1 ? words[1] : "default";
+						break;
+					case "f":
+						Group group = groups[groups.Count - 1];
+						string key = subMeshPerGrp ? material : "all";
+						int section = group.materials.IndexOf(key);
+						if(section < 0) {
+							group.materials.Add(key);
+							group.faces.Add(new List<int[]>());
+							section = group.materials.Count - 1;
+						}
+						List<int[]> corners = new List<int[]>();
+						for(int i = 1; i < words.Length; i++)
+							corners.Add(Corner(words[i], positions.Count, uvs.Count, normals.Count));
+						//a polygon is fanned into triangles
+						for(int i = 1; i + 1 < corners.Count; i++) {
+							group.faces[section].Add(corners[0]);
+							group.faces[section].Add(usesRightHanded ? corners[i] : corners[i + 1]);
+							group.faces[section].Add(usesRightHanded ? corners[i + 1] : corners[i]);
+							anyFace = true;
+						}
+						break;
+				}
+			}
+			catch(Exception) {
+				result(null);
+				yield break;
 			}
 		}
 		if(!anyFace) {
@@ -180,7 +187,8 @@ public static class ObjImporter {
 		return materials;
 	}
 
-	//v, v/vt, v//vn or v/vt/vn; 1-based, or negative from the end; -1 where a part is missing
+	//v, v/vt, v//vn or v/vt/vn; 1-based, or negative from the end; -1 where a part is missing; one
+	//that names no element read so far throws
 	private static int[] Corner(string word, int positionCount, int uvCount, int normalCount) {
 		string[] parts = word.Split('/');
 		int[] counts = { positionCount, uvCount, normalCount };
@@ -190,6 +198,8 @@ public static class ObjImporter {
 				continue;
 			int value = int.Parse(parts[i], CultureInfo.InvariantCulture);
 			corner[i] = value < 0 ? counts[i] + value : value - 1;
+			if(corner[i] < 0 || corner[i] >= counts[i])
+				throw new IndexOutOfRangeException(word + " names no element read so far");
 		}
 		return corner;
 	}

@@ -39,7 +39,8 @@ namespace UnityEngine {
 		None, Tab, Return, Escape, Space, LeftArrow, RightArrow, UpArrow, DownArrow,
 		LeftControl, RightControl, LeftShift, RightShift, LeftAlt, RightAlt,
 		Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z
+		A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+		JoystickButton0, JoystickButton1, JoystickButton2, JoystickButton3
 	}
 
 	//a key or button is down in the one frame in which it is pressed

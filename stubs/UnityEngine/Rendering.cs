@@ -293,6 +293,8 @@ namespace UnityEngine {
 		public float speed = 1f;
 		[SerializeField]
 		private List<string> triggerEvents = new List<string>();
+		[SerializeField]
+		private List<string> intoView = new List<string>(), outOfView = new List<string>();
 
 		/// <summary>
 		/// The stand-in's own call for the scene: a trigger runs a method of this object's
@@ -301,7 +303,18 @@ namespace UnityEngine {
 		public void AddTriggerEvent(string trigger, string methodName) {
 			triggerEvents.Add(trigger + "/" + methodName);
 		}
+		/// <summary>
+		/// The stand-in's own call for the scene: a trigger's clip moves this object's window into
+		/// view (its children active) or out of it (inactive), before the clip's events run.
+		/// </summary>
+		public void AddTriggerClip(string trigger, bool shows) {
+			(shows ? intoView : outOfView).Add(trigger);
+		}
 		public void SetTrigger(string trigger) {
+			if(intoView.Contains(trigger) || outOfView.Contains(trigger)) {
+				foreach(Transform child in transform)
+					child.gameObject.SetActive(intoView.Contains(trigger));
+			}
 			foreach(string each in triggerEvents.ToArray()) {
 				if(!each.StartsWith(trigger + "/"))
 					continue;

@@ -84,18 +84,21 @@ namespace UnityEngine.UI {
 		private bool m_IsOn;
 		public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
 		public ToggleGroup group;
-		//a change raises onValueChanged; turning on an active toggle of a group first turns the group's others off
+		//a change raises onValueChanged; turning on an active toggle of a group first turns the group's others off,
+		//and the group's last toggle that is on stays on unless the group allows switching off
 		public bool isOn {
 			get { return m_IsOn; }
 			set {
 				if(m_IsOn == value)
 					return;
+				bool grouped = group != null && gameObject.activeInHierarchy;
+				Toggle[] others = grouped ? Array.FindAll(group.GetComponentsInChildren<Toggle>(), other => other != this && other.group == group) : new Toggle[0];
+				if(!value && grouped && !group.allowSwitchOff && !Array.Exists(others, other => other.isOn))
+					return;
 				m_IsOn = value;
-				if(value && group != null && gameObject.activeInHierarchy) {
-					foreach(Toggle other in group.GetComponentsInChildren<Toggle>()) {
-						if(other != this && other.group == group)
-							other.isOn = false;
-					}
+				if(value) {
+					foreach(Toggle other in others)
+						other.isOn = false;
 				}
 				onValueChanged.Invoke(value);
 			}
@@ -103,7 +106,9 @@ namespace UnityEngine.UI {
 	}
 
 	//its toggles are the ones below it that name it as their group
-	public class ToggleGroup : MonoBehaviour { }
+	public class ToggleGroup : MonoBehaviour {
+		public bool allowSwitchOff;
+	}
 
 	public class Slider : Selectable {
 		[SerializeField]
@@ -136,6 +141,8 @@ namespace UnityEngine.UI {
 	public class InputField : Selectable {
 		[SerializeField]
 		private string m_Text = "";
+		//raised when the user ends an edit, not when a script sets text
+		public UnityEvent<string> onEndEdit = new UnityEvent<string>();
 		public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 	}
 
