@@ -255,10 +255,13 @@ public class AdvancedSettingUI : MonoBehaviour
                     float storeGloss = rends[i].materials[j].GetFloat("_Glossiness");
                     float storeMetallic = rends[i].materials[j].GetFloat("_Metallic");
 
-                    // Assigning the shader comes before setting _Cull and copying properties, so
+                    // Assigning the shader comes before copying properties and setting _Cull, so
                     // those properties end up on the new shader.
                     rends[i].materials[j].shader = metallicRoughnessGLTF;
 
+                    // The load-time copy overrides every property, so _Cull follows it. Only gloss
+                    // and metallic are restored after it.
+                    rends[i].materials[j].CopyPropertiesFromMaterial(storeInitialMaterial[i][j]);
                     if (renderBackfaceToggle.isOn)
                     {
                         // A _Cull value of 0 means no culling, so both faces are drawn.
@@ -266,11 +269,8 @@ public class AdvancedSettingUI : MonoBehaviour
                     }
                     else
                     {
-                        rends[i].materials[j].SetInt("_Cull", (int)UnityEngine.Rendering.CullMode.Front);
+                        rends[i].materials[j].SetInt("_Cull", (int)UnityEngine.Rendering.CullMode.Back);
                     }
-                    // The load-time copy overrides every property, including the _Cull set just
-                    // above. Only gloss and metallic are restored after it.
-                    rends[i].materials[j].CopyPropertiesFromMaterial(storeInitialMaterial[i][j]);
                     rends[i].materials[j].SetFloat("_Glossiness", storeGloss);
                     rends[i].materials[j].SetFloat("_Metallic", storeMetallic);
 
@@ -315,15 +315,15 @@ public class AdvancedSettingUI : MonoBehaviour
                     float storeGloss = rends[i].materials[j].GetFloat("_Glossiness");
 
                     rends[i].materials[j].shader = specularGlossinessGLTF;
+                    rends[i].materials[j].CopyPropertiesFromMaterial(storeInitialMaterial[i][j]);
                     if (renderBackfaceToggle.isOn)
                     {
                         rends[i].materials[j].SetInt("_Cull", 0);
                     }
                     else
                     {
-                        rends[i].materials[j].SetInt("_Cull", (int)UnityEngine.Rendering.CullMode.Front);
+                        rends[i].materials[j].SetInt("_Cull", (int)UnityEngine.Rendering.CullMode.Back);
                     }
-                    rends[i].materials[j].CopyPropertiesFromMaterial(storeInitialMaterial[i][j]);
                     rends[i].materials[j].SetFloat("_Glossiness", storeGloss);
 
                     if (OpenGLTF.Instance.isOBJ)

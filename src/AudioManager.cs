@@ -72,6 +72,7 @@ public class AudioManager : MonoBehaviour {
 
 	private void OnModelFail() {
 		PlayClip(AudioTypes.CANCEL, 1f);
+		EnableButtonSounds();
 	}
 
 	public void ButtonClick(bool positive) {

@@ -147,8 +147,8 @@ public class Decimation : MonoBehaviour {
 		}
 		Text decimateText = decimateDisplayObject.GetComponentInChildren<Text>();
 
-		/// start our coroutine and wait until its finished
-		StartCoroutine(meshSimp.ComputeMeshWithVertices(amt));
+		/// start our coroutine on the simplifier, so it can be stopped there, and wait until its finished
+		meshSimp.StartCoroutine(meshSimp.ComputeMeshWithVertices(amt));
 		while(!meshSimp.Finished) {//display our coroutine's ticker
 			decimateText.text = modelName + ": " + meshSimp.ProgressTitle + ": " + meshSimp.ProgressPercent;
 			yield return null;//next frame
@@ -219,6 +219,7 @@ public class Decimation : MonoBehaviour {
 			IEnumerator coroutine = coroutineDictionary[queueObject.model];
 			coroutineDictionary.Remove(queueObject.model);
 			StopCoroutine(coroutine);
+			queueObject.model.GetComponent<RuntimeMeshSimplifier>().StopAllCoroutines();
 		}
 		//destroy the game object
 		Destroy(queueObject.uiElement);

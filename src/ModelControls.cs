@@ -60,6 +60,7 @@ public class ModelControls : MonoBehaviour
         OpenGLTF.Instance.startModelLoading += ClearObjTransform;
         OpenGLTF.Instance.onModelLoaded += StoreModel;
         OpenGLTF.Instance.onModelVisible += StartModelLerpIn;
+        OpenGLTF.Instance.onModelFail += RestoreObjTransform;
     }
 
     /// <summary>
@@ -72,6 +73,7 @@ public class ModelControls : MonoBehaviour
         OpenGLTF.Instance.startModelLoading -= ClearObjTransform;
         OpenGLTF.Instance.onModelLoaded -= StoreModel;
         OpenGLTF.Instance.onModelVisible -= StartModelLerpIn;
+        OpenGLTF.Instance.onModelFail -= RestoreObjTransform;
     }
 
     // Update is called once per frame
@@ -95,7 +97,8 @@ public class ModelControls : MonoBehaviour
             }
         }
 
-        // Input is blocked from the start of a load until the model becomes visible.
+        // Input is blocked from the start of a load until the model becomes visible or the load
+        // fails.
         if (!interactable)
             return;
 
@@ -245,9 +248,17 @@ public class ModelControls : MonoBehaviour
 
     void ClearObjTransform()
     {
-        // Stays false until StartModelLerpIn runs, which ignores input during loading.
+        // Stays false until StartModelLerpIn or RestoreObjTransform runs, which ignores input
+        // during loading.
         interactable = false;
         activeObjTrans = null;
+    }
+
+    void RestoreObjTransform()
+    {
+        // A failed load leaves the model that was shown at the same index.
+        interactable = true;
+        activeObjTrans = OpenGLTF.Instance.transform.GetChild(activeObjIndex);
     }
 
     /// <summary>

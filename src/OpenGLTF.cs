@@ -654,6 +654,7 @@ public class OpenGLTF : MonoBehaviour
         List<Renderer> allRends = new List<Renderer>();
         if (trans.childCount > 0)
         {
+            if (rend != null) allRends.Add(rend);
             for (int i = 0; i < trans.childCount; i++)
             {
                 List<Renderer> childRends = GetRendererRecursive(trans.GetChild(i));

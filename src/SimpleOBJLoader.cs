@@ -253,12 +253,13 @@ public class SimpleOBJLoader : MonoBehaviour
         Debug.Log(www.url);
         yield return www;
         // On failure a one-time handler is added so the missing-mtl message shows once loading
-        // ends.
+        // ends; a failed load drops it.
         if (www.error != null)
         {
             Debug.Log(www.error);
 
             OpenGLTF.Instance.onModelLoaded += ModelMissingMTL;
+            OpenGLTF.Instance.onModelFail += ForgetMissingMTL;
         }
         else
         {
@@ -281,7 +282,13 @@ public class SimpleOBJLoader : MonoBehaviour
             OpenGLTF.Instance.FireAlert("No .mtl file found. Make sure the name of the .mtl file matches your obj.", null, "OK", null, "");
 
         // Removes itself so the message fires for one load only.
+        ForgetMissingMTL();
+    }
+
+    void ForgetMissingMTL()
+    {
         OpenGLTF.Instance.onModelLoaded -= ModelMissingMTL;
+        OpenGLTF.Instance.onModelFail -= ForgetMissingMTL;
     }
 
     /// <summary>
