@@ -31,6 +31,12 @@ public static class Program {
 
 	//one input line, then a second of 60 frames
 	public static void Do(string line) {
+		Take(line);
+		RunSecond();
+	}
+
+	//one input line, for the next frame
+	public static void Take(string line) {
 		string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 		try {
 			Apply(words);
@@ -41,7 +47,6 @@ public static class Program {
 		catch(Exception e) {
 			Engine.Report(e);
 		}
-		RunSecond();
 	}
 
 	private static void Apply(string[] words) {

@@ -70,6 +70,7 @@ public class DecimationTests {
 		Viewer.Do(Enumerable.Repeat("", 6).ToArray());
 		Assert.Equal(0, Entries());
 		Fewer(new List<int> { 8 }, VertexCounts(cube));
+		Assert.NotEmpty(cube.GetComponent<MeshFilter>().sharedMesh.triangles);
 		Fewer(original, VertexCounts(grid));
 	}
 
@@ -85,5 +86,22 @@ public class DecimationTests {
 		Assert.Equal(0, Entries());
 		Assert.Equal(new List<int> { 8 }, VertexCounts(cube));
 		Assert.Equal(100f, Decimation.Instance.GetSliderValue(cube));
+	}
+
+	[Fact]
+	public void CancellingTheRunningEntryStopsItAndStartsTheNext() {
+		GameObject grid = OpenGrid(600);
+		List<int> original = VertexCounts(grid);
+		Viewer.Do("set Decimation 50", "click Decimate", "key LeftArrow", "set AdvancedSettings on", "set Decimation 50", "click Decimate");
+		GameObject cube = OpenGLTF.Instance.activeObject;
+
+		Viewer.Do("click CancelDecimation 1");
+		List<int> cancelled = VertexCounts(grid);
+		Viewer.Do(Enumerable.Repeat("", 6).ToArray());
+		Assert.Equal(cancelled, VertexCounts(grid));
+		Assert.Equal(original[original.Count - 1], cancelled[cancelled.Count - 1]);
+		Assert.Equal(100f, Decimation.Instance.GetSliderValue(grid));
+		Assert.Equal(0, Entries());
+		Fewer(new List<int> { 8 }, VertexCounts(cube));
 	}
 }

@@ -49,6 +49,15 @@ public class DisplayAndHandsTests {
 		Assert.True(camera2D.enabled);
 		Viewer.Do("");
 		Assert.False(Holoplay.Instance.enabled);
+
+		//the display's own buttons and the controls wake it too
+		Program.Take("button LEFT");
+		Engine.RunFrame(1f / 60f);
+		Assert.True(Holoplay.Instance.enabled);
+		Viewer.Do("");
+		Program.Take("set AdvancedSettings on");
+		Engine.RunFrame(1f / 60f);
+		Assert.True(Holoplay.Instance.enabled);
 	}
 
 	[Fact]
@@ -68,7 +77,7 @@ public class DisplayAndHandsTests {
 	}
 
 	[Fact]
-	public void TwoHandGrabMovesAndScalesTheModel() {
+	public void TwoHandGrabMovesScalesAndRollsTheModel() {
 		Viewer.Start();
 		Transform holder = OpenGLTF.Instance.transform;
 
@@ -77,19 +86,26 @@ public class DisplayAndHandsTests {
 		Assert.Equal(-0.25f, holder.position.x, 3);
 		Assert.Equal(1f + 0.1f / (float)System.Math.Sqrt(3), holder.localScale.x, 3);
 		Assert.Equal(0f, holder.eulerAngles.y, 3);
+
+		//a palm rolled 30 degrees about the line between the hands rolls the model by the palms' mean
+		Viewer.Do("turn Right 30 0 0");
+		Assert.InRange(Vector3.Angle(holder.up, Vector3.up), 14.5f, 15.5f);
 	}
 
 	[Fact]
-	public void AlertButtonsRunTheirActions() {
+	public void AlertsComeDownRunTheirActionsAndGoUp() {
 		Viewer.Start();
+		Assert.Contains("AlertConfirm is hidden.", Viewer.Do("click AlertConfirm"));
 		int confirmed = 0, rejected = 0;
 		OpenGLTF.Instance.FireAlert("Keep it?", delegate { confirmed++; }, "Yes", delegate { rejected++; }, "No");
 		string printed = Viewer.Do("");
 		Assert.Contains("AlertPrompt: Keep it?", printed);
 		Assert.Contains("AlertConfirmLabel: YES", printed);
 		Assert.Contains("AlertRejectLabel: NO", printed);
-		Viewer.Do("click AlertReject");
+		Assert.Equal(new[] { "[sound] generalNegative 0.5" }, Viewer.Sounds(Viewer.Do("click AlertReject")));
 		Assert.Equal(1, rejected);
+		Assert.Contains("AlertReject is hidden.", Viewer.Do("click AlertReject"));
+		Assert.False(Viewer.Object("AlertPrompt").activeInHierarchy);
 
 		//one model only: nothing to remove, and no reject button
 		Assert.Contains("AlertPrompt: There must be at least two loaded models to delete one.", Viewer.Do("click Remove"));

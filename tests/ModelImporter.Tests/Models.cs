@@ -19,9 +19,9 @@ static class Models {
 
 	/// <summary>
 	/// A node at (0, 0, 1) holding the triangle; optionally a spin animation, a specular-glossiness
-	/// material and a base-colour image.
+	/// material and a child node 4 to its right holding the triangle too. A base-colour image.
 	/// </summary>
-	public static string Gltf(string folder, string name, bool animated = false, bool specularGlossiness = false) {
+	public static string Gltf(string folder, string name, bool animated = false, bool specularGlossiness = false, bool child = false) {
 		MemoryStream data = new MemoryStream();
 		BinaryWriter writer = new BinaryWriter(data);
 		foreach(float f in new float[] { 0, 0, 0, 2, 0, 0, 0, 1, 0, 0, 0, 1, 0, 0, 1 })
@@ -39,7 +39,8 @@ static class Models {
 			? ",\"animations\":[{\"name\":\"Spin\",\"channels\":[{\"sampler\":0,\"target\":{\"node\":0,\"path\":\"rotation\"}}],\"samplers\":[{\"input\":3,\"output\":4}]}]"
 			: "";
 		string json = "{\"asset\":{\"version\":\"2.0\"}," + (specularGlossiness ? "\"extensionsUsed\":[\"KHR_materials_pbrSpecularGlossiness\"]," : "")
-			+ "\"scene\":0,\"scenes\":[{\"nodes\":[0]}],\"nodes\":[{\"name\":\"Triangle\",\"mesh\":0,\"translation\":[0,0,1]}],"
+			+ "\"scene\":0,\"scenes\":[{\"nodes\":[0]}],\"nodes\":[{\"name\":\"Triangle\",\"mesh\":0,\"translation\":[0,0,1]"
+			+ (child ? ",\"children\":[1]},{\"name\":\"Child\",\"mesh\":0,\"translation\":[4,0,0]}]," : "}],")
 			+ "\"meshes\":[{\"name\":\"TriangleMesh\",\"primitives\":[{\"attributes\":{\"POSITION\":0,\"TEXCOORD_0\":1},\"indices\":2,\"material\":0}]}],"
 			+ "\"materials\":[{\"name\":\"Paint\"," + material + "}],"
 			+ "\"images\":[{\"uri\":\"" + name + ".png\"}],\"textures\":[{\"source\":0}],"

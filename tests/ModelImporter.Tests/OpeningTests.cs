@@ -32,6 +32,10 @@ public class OpeningTests {
 		Viewer.Open(Models.Glb(Models.Folder(), "Binary"));
 		Assert.Equal(3, OpenGLTF.Instance.transform.childCount);
 		Assert.Equal("Binary", OpenGLTF.Instance.activeObject.name);
+
+		//a mesh node with a child: both triangles, six wide, fill the display
+		Viewer.Open(Models.Gltf(Models.Folder(), "Parent", child: true));
+		Assert.Equal(5f / 3.6f, OpenGLTF.Instance.activeObject.transform.localScale.x, 3);
 	}
 
 	[Fact]
@@ -92,6 +96,9 @@ public class OpeningTests {
 		Assert.Contains("AlertConfirmLabel: OVERWRITE", printed);
 		Assert.Contains("AlertPrompt: The model you tried to overwrite is currently active.", Viewer.Do("click AlertConfirm"));
 		Assert.False(OpenGLTF.Instance.openingModel);
+		//and another can be activated
+		Viewer.Do("key LeftArrow");
+		Assert.Equal("", OpenGLTF.Instance.activeObjectPath);
 
 		Viewer.Open(Models.Gltf(Models.Folder(), "Other"));
 		Viewer.Open(boxZip);
@@ -127,9 +134,18 @@ public class OpeningTests {
 		string folder = Models.Folder();
 		File.WriteAllText(Path.Combine(folder, "notes.txt"), "not a model");
 
+		string missing = Path.Combine(folder, "missing.glb");
+		Assert.Contains("[file dialog] " + missing + " does not exist", Viewer.Open(missing));
+		Assert.False(OpenGLTF.Instance.openingModel);
+
 		Assert.Contains("AlertPrompt: File is not a glTF, glb, or obj!", Viewer.Open(Path.Combine(folder, "notes.txt")));
 		Assert.Equal(defaultModel, OpenGLTF.Instance.activeObject);
 		Assert.Equal(0, defaultModel.layer);
+		//the clicks sound, and the model spins, again
+		Assert.Contains("[sound] generalInput 0.5", Viewer.Do("click Help"));
+		Viewer.Do("key R");
+		Assert.InRange(OpenGLTF.Instance.transform.eulerAngles.y, 45f, 51f);
+		Viewer.Do("key R", "click CloseHelp");
 
 		//a broken .gltf throws in the loader; the timeout gives up on it
 		Viewer.Do("set QualitySettings on", "set Timeout 1");
@@ -149,6 +165,13 @@ public class OpeningTests {
 		Assert.Contains("AlertPrompt: The file you attempted to load is corrupted.", Viewer.Open(Path.Combine(folder, "empty.obj")));
 		Assert.Equal(good, OpenGLTF.Instance.activeObject);
 		Assert.Equal(2, OpenGLTF.Instance.transform.childCount);
+		//its missing .mtl is not blamed on the next model
+		Assert.DoesNotContain("No .mtl", Viewer.Open(Models.Obj(Models.Folder(), "Next", "newmtl Paint\n")));
+
+		//so is one the importer can't read, at once
+		File.WriteAllText(Path.Combine(folder, "Broken.obj"), "v 0 0\nv 1 0 0\nf 1 2 9\nno statement\n");
+		Viewer.Do("click AlertConfirm");
+		Assert.Contains("AlertPrompt: The file you attempted to load is corrupted.", Viewer.Open(Path.Combine(folder, "Broken.obj")));
 	}
 
 	[Fact]
@@ -169,8 +192,9 @@ public class OpeningTests {
 		Assert.Contains("AlertPrompt: Are you sure you want to remove this model?", Viewer.Do("click Remove"));
 		Viewer.Do("click AlertReject");
 		Assert.Equal(2, OpenGLTF.Instance.transform.childCount);
-		Viewer.Do("click Remove", "click AlertConfirm");
+		Assert.Contains("AlertPrompt: Are you sure you want to remove this model?", Viewer.Do("click Remove", "click AlertConfirm"));
 		Assert.Single(OpenGLTF.Instance.transform);
+		Assert.Contains("AlertConfirm is hidden.", Viewer.Do("click AlertConfirm"));
 		Assert.True(triangle == null);
 		Assert.Equal(defaultModel, OpenGLTF.Instance.activeObject);
 	}

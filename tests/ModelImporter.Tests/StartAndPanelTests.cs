@@ -76,8 +76,30 @@ public class StartAndPanelTests {
 		Assert.True(Viewer.Object("DecimationsPanel").activeSelf);
 		Assert.False(Viewer.Find<Toggle>("Instructions").isOn);
 		Assert.False(Viewer.Object("InstructionsPanel").activeSelf);
+		//one of the tabs is always on
+		Viewer.Do("set Decimations off");
+		Assert.True(Viewer.Object("DecimationsPanel").activeSelf);
 		Viewer.Do("click CloseHelp");
 		Assert.False(Viewer.Object("HelpPanel").activeSelf);
 		Assert.True(Viewer.Find<Button>("Help").interactable);
+	}
+
+	[Fact]
+	public void TabTogglesOpenOneAtATimeWithOneSoundAClick() {
+		Viewer.Start();
+		string[] positive = { "[sound] generalInput 0.5" };
+
+		Assert.Equal(positive, Viewer.Sounds(Viewer.Do("set AdvancedSettings on")));
+		Assert.Equal(positive, Viewer.Sounds(Viewer.Do("set QualitySettings on")));
+		Assert.False(Viewer.Find<Toggle>("AdvancedSettings").isOn);
+		Assert.False(Viewer.Object("AdvancedPanel").activeSelf);
+		Assert.True(Viewer.Object("QualityTab").activeSelf);
+		Assert.Equal(new[] { "[sound] generalNegative 0.5" }, Viewer.Sounds(Viewer.Do("set QualitySettings off")));
+		Assert.False(Viewer.Object("QualityTab").activeSelf);
+
+		//a button's click sounds before its action, and a load closes the tab without a sound of its own
+		Viewer.Do("set AdvancedSettings on");
+		Viewer.Dialog(Models.Gltf(Models.Folder(), "Triangle"));
+		Assert.Equal(new[] { "[sound] generalInput 0.5", "[sound] onLoadSound 1" }, Viewer.Sounds(Viewer.Do("click LoadModel")));
 	}
 }

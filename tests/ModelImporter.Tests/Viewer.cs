@@ -45,6 +45,11 @@ static class Viewer {
 		return Do("key LeftControl+O");
 	}
 
+	//the sounds among printed lines, in the order they played
+	public static string[] Sounds(string printed) {
+		return Array.FindAll(printed.Split(Environment.NewLine), line => line.StartsWith("[sound]"));
+	}
+
 	public static void Dialog(params string[] lines) {
 		Console.SetIn(new StringReader(string.Join("\n", lines) + "\n"));
 	}

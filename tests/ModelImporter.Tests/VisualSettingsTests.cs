@@ -34,6 +34,8 @@ public class VisualSettingsTests {
 
 		Viewer.Do("set MetallicToggle on");
 		Assert.Equal("GLTF/PbrMetallicRoughness", material.shader.name);
+		//back faces culled, as the backface toggle (off) says
+		Assert.Equal(2f, material.GetFloat("_Cull"));
 		Assert.False(Viewer.Find<Toggle>("SpecularToggle").isOn);
 		Assert.False(Viewer.Object("SpecularSettings").activeSelf);
 		Assert.Equal(0.5f, material.GetFloat("_Glossiness"));
@@ -80,6 +82,15 @@ public class VisualSettingsTests {
 		Assert.Equal(19.5f, backdrop.transform.position.z, 3);
 		Viewer.Do("set BackdropDist 0");
 		Assert.Equal(0f, backdrop.transform.position.z, 3);
+		//the field beside the slider is the same setting
+		InputField field = Viewer.Find<InputField>("BackdropDistInput");
+		Viewer.Do("set BackdropDistInput 0.8");
+		Assert.Equal(0.8f * 19.5f, backdrop.transform.position.z, 3);
+		Viewer.Do("set BackdropDist 0.3");
+		Assert.Equal("0.3", field.text);
+		Viewer.Do("set BackdropDistInput far");
+		Assert.Equal("far", field.text);
+		Assert.Equal(0.3f, Viewer.Find<Slider>("BackdropDist").value);
 		Viewer.Do("set Backdrop off");
 		Assert.False(backdrop.activeSelf);
 	}
@@ -90,6 +101,7 @@ public class VisualSettingsTests {
 		Slider metallic = Viewer.Find<Slider>("Metallic");
 		Viewer.Do("set AdvancedSettings on", "set MetallicToggle on", "set Metallic 0.7", "click Save");
 		Assert.True(File.Exists(Viewer.DefaultSettingsFile));
+		Assert.True(Viewer.Find<Button>("Load").interactable);
 		Viewer.Do("click Reset");
 		Assert.True(Viewer.Find<Toggle>("SpecularToggle").isOn);
 		Assert.Equal(0f, metallic.value);
