@@ -8,6 +8,7 @@ using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using LookingGlass;
+using Leap.Unity;
 using Leap.Unity.Attachments;
 
 public static class Program {
@@ -92,6 +93,14 @@ public static class Program {
 				break;
 			case "turn":
 				Hand(Word(words, 1)).transform.eulerAngles = Vector(words);
+				break;
+			case "tracker":
+				if(Word(words, 1) != "lost" && words[1] != "failed")
+					throw new FormatException("The tracker is lost or failed.");
+				Scene.Find<LeapServiceProvider>("LeapObject").GetLeapController().LoseDevice(words[1] == "failed");
+				break;
+			case "mouse":
+				Engine.MousePosition = new Vector3(Number(Word(words, 1)), Number(Word(words, 2)), 0);
 				break;
 			default:
 				throw new FormatException("Unknown input: " + string.Join(" ", words));

@@ -208,6 +208,10 @@ public class LeapControls : MonoBehaviour
         {
             controllerStartPos = leapScaleObjects[0].localPosition;
         }
+
+        Controller controller = leapObject.GetComponent<LeapServiceProvider>().GetLeapController();
+        controller.DeviceLost += LeapDisconnected;
+        controller.DeviceFailure += LeapDisconnected;
     }
 
     //Hide the leap object when we aren't tracking for some reason.

@@ -19,7 +19,10 @@ namespace UnityEngine {
 		/// </summary>
 		public static readonly HashSet<KeyCode> Keys = new HashSet<KeyCode>();
 		public static readonly HashSet<int> MouseButtons = new HashSet<int>();
-		private static Vector3 MousePosition;
+		/// <summary>
+		/// The pointer's screen position, set by the host; it stays until the host moves it.
+		/// </summary>
+		public static Vector3 MousePosition;
 
 		/// <summary>
 		/// Runs one frame: Start where due, Update, coroutines, LateUpdate, end-of-frame

@@ -61,6 +61,36 @@ public class DisplayAndHandsTests {
 	}
 
 	[Fact]
+	public void MovingTheMouseWakesTheDisplay() {
+		Viewer.Start();
+		Program.Take("mouse 300 200");
+		Engine.RunFrame(1f / 60f);
+		Assert.True(Holoplay.Instance.enabled);
+		Viewer.Do("");
+		Assert.False(Holoplay.Instance.enabled);
+
+		//a pointer that stays where it is wakes nothing
+		Program.Take("mouse 300 200");
+		Engine.RunFrame(1f / 60f);
+		Assert.False(Holoplay.Instance.enabled);
+		Program.Take("mouse 310 200");
+		Engine.RunFrame(1f / 60f);
+		Assert.True(Holoplay.Instance.enabled);
+	}
+
+	[Fact]
+	public void LostOrFailedTrackerHidesTheHands() {
+		Viewer.Start();
+		Viewer.Do("tracker lost");
+		Assert.False(Viewer.Object("LeapObject").activeSelf);
+
+		Viewer.Start();
+		Viewer.Do("tracker failed");
+		Assert.False(Viewer.Object("LeapObject").activeSelf);
+		Assert.Contains("[sound] leapInput 0.8", Viewer.Do("pinch Left"));
+	}
+
+	[Fact]
 	public void OnePinchTurnsTheModel() {
 		Viewer.Start();
 		Transform holder = OpenGLTF.Instance.transform;
