@@ -95,9 +95,10 @@ public static class Program {
 				Hand(Word(words, 1)).transform.eulerAngles = Vector(words);
 				break;
 			case "tracker":
-				if(Word(words, 1) != "lost" && words[1] != "failed")
+				string state = Word(words, 1);
+				if(state != "lost" && state != "failed")
 					throw new FormatException("The tracker is lost or failed.");
-				Scene.Find<LeapServiceProvider>("LeapObject").GetLeapController().LoseDevice(words[1] == "failed");
+				Scene.Find<LeapServiceProvider>("LeapObject").GetLeapController().LoseDevice(state == "failed");
 				break;
 			case "mouse":
 				Engine.MousePosition = new Vector3(Number(Word(words, 1)), Number(Word(words, 2)), 0);

@@ -51,30 +51,25 @@ public class DisplayAndHandsTests {
 		Assert.False(Holoplay.Instance.enabled);
 
 		//the display's own buttons and the controls wake it too
-		Program.Take("button LEFT");
-		Engine.RunFrame(1f / 60f);
+		FirstFrame("button LEFT");
 		Assert.True(Holoplay.Instance.enabled);
 		Viewer.Do("");
-		Program.Take("set AdvancedSettings on");
-		Engine.RunFrame(1f / 60f);
+		FirstFrame("set AdvancedSettings on");
 		Assert.True(Holoplay.Instance.enabled);
 	}
 
 	[Fact]
 	public void MovingTheMouseWakesTheDisplay() {
 		Viewer.Start();
-		Program.Take("mouse 300 200");
-		Engine.RunFrame(1f / 60f);
+		FirstFrame("mouse 300 200");
 		Assert.True(Holoplay.Instance.enabled);
 		Viewer.Do("");
 		Assert.False(Holoplay.Instance.enabled);
 
 		//a pointer that stays where it is wakes nothing
-		Program.Take("mouse 300 200");
-		Engine.RunFrame(1f / 60f);
+		FirstFrame("mouse 300 200");
 		Assert.False(Holoplay.Instance.enabled);
-		Program.Take("mouse 310 200");
-		Engine.RunFrame(1f / 60f);
+		FirstFrame("mouse 310 200");
 		Assert.True(Holoplay.Instance.enabled);
 	}
 
@@ -88,6 +83,12 @@ public class DisplayAndHandsTests {
 		Viewer.Do("tracker failed");
 		Assert.False(Viewer.Object("LeapObject").activeSelf);
 		Assert.Contains("[sound] leapInput 0.8", Viewer.Do("pinch Left"));
+	}
+
+	//the input line and only the frame it goes into
+	private static void FirstFrame(string line) {
+		Program.Take(line);
+		Engine.RunFrame(1f / 60f);
 	}
 
 	[Fact]
