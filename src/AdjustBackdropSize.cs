@@ -25,14 +25,14 @@ public class AdjustBackdropSize : MonoBehaviour
   private void Start(){
     holoplayStartSize = Holoplay.Instance.size;
     startScale = transform.localScale;
-    lastLocalPos = gameObject.transform.position;
+    lastLocalPos = gameObject.transform.localPosition;
     gameObject.SetActive(false);
   }
 
   Vector3 lastLocalPos;
   private void OnEnable()
   {
-    lastLocalPos = gameObject.transform.position;
+    lastLocalPos = gameObject.transform.localPosition;
   }
 
   /// <summary>

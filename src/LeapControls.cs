@@ -449,8 +449,8 @@ public class LeapControls : MonoBehaviour
     //Called by the event trigger in LeapObject prefab - Attachment Hand
     public void StartPinch(AttachmentHand hand)
     {
-        // Pinches are ignored while a model loads. A release during loading is dropped too, so
-        // that hand stays in the active list.
+        // Pinches are ignored while a model loads. A release during loading still takes the hand
+        // out of the active list.
         if (!canInteract)
             return;
 
@@ -481,9 +481,6 @@ public class LeapControls : MonoBehaviour
     //Called by the event trigger in LeapObject prefab - Attachment Hand
     public void StopPinch(AttachmentHand hand)
     {
-        if (!canInteract)
-            return;
-
         LeapPinchHand oldHand = GetPinchHand(hand, activePinchHands, false);
         // A hand that isn't found comes back as null and is skipped. The Contains check stops a
         // hand being added to the inactive list twice.
@@ -493,7 +490,9 @@ public class LeapControls : MonoBehaviour
             oldHand.StopFlash();
         }        
 
-        if (activePinchHands.Count <= 0)
+        // While a model loads there is no model to hold, so the hands left pinching wait for
+        // the next pinch.
+        if (activePinchHands.Count <= 0 || !canInteract)
         {
             SetState(LeapState.DEFAULT);
         }

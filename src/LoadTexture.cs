@@ -34,8 +34,8 @@ public class LoadTexture : MonoBehaviour
         // Placeholder size; the WWW path resizes the texture and the .tga path replaces it.
         Texture2D tex = new Texture2D(4, 4);
 
-        // Exact, case-sensitive match, so ".TGA" goes down the WWW path.
-        if (Path.GetExtension(filePath) == ".tga")
+        // Any case of ".tga" is read by the TGA loader.
+        if (Path.GetExtension(filePath).ToLower() == ".tga")
         {
             tex = TGALoader.LoadTGA(filePath);
 
@@ -100,6 +100,12 @@ public class LoadTexture : MonoBehaviour
         filePath = "file:///" + filePath.Replace("\\", "/");
         WWW load = new WWW(filePath);
         yield return load;
+        if (load.error != null)
+        {
+            SimpleOBJLoader.Instance.errorLoadingTex = true;
+            load.Dispose();
+            yield break;
+        }
 
         Debug.Log("IS DONE: " + load.isDone + "  LOADED TEXTURE BYTES: " + load.bytes.Length + "  " + Path.GetFileName(filePath));
         // Overwrites the placeholder texture, which also resizes it to the image size.
@@ -134,5 +140,6 @@ public class LoadTexture : MonoBehaviour
             mat.SetColor("_EmissionColor", Color.white);
             mat.EnableKeyword("_EMISSION");
         }
+        load.Dispose();
     }
 }

@@ -334,6 +334,7 @@ public class LocalLoadUI : MonoBehaviour {
                 return;
             }
             Debug.Log("Load path extension: " + System.IO.Path.GetExtension(filePath));
+            textureFolderPath = System.IO.Path.GetDirectoryName(filePath);
             OpenGLTF.Instance.LoadTextureForOBJ(filePath, OpenGLTF.TextureType.Specular);
             Debug.Log("[Open File] Selected file: " + filePath);
         });

@@ -147,14 +147,17 @@ public class ManageCameraOnOff : MonoBehaviour {
                 InteractionTrigger(this, false);
             }
             else if (!Input.GetMouseButton(0) && Vector2.Distance(Input.mousePosition, lastMousePos) <= mouseDeltaThreshold && !Input.anyKey) {
-                // Needs stillFrameThreshold + 2 quiet frames before reporting idle. With 3, the
-                // fifth still frame reports it. Frames with movement do not reset the count.
+                // Needs stillFrameThreshold + 2 quiet frames in a row before reporting idle. With
+                // 3, the fifth still frame reports it. A frame with movement starts the count again.
                 if (stillFrames > stillFrameThreshold) { // user hasn't done anything for a few frames, go back to static rendering
                     InteractionTrigger(this, false);
                 }
                 else {
                     stillFrames++;
                 }
+            }
+            else {
+                stillFrames = 0;
             }
         }
     }

@@ -465,7 +465,16 @@ public class OpenGLTF : MonoBehaviour
     {
         Debug.Log("In open from bytes");
         yield return null;
-        string gltfFile = UnzipGLTFArchiveData(data);
+        string gltfFile;
+        try
+        {
+            gltfFile = UnzipGLTFArchiveData(data);
+        }
+        catch (ZipException)
+        {
+            // Bytes that are not a zip hold no gltf either.
+            gltfFile = "";
+        }
 
         if (gltfFile == "")
         {
@@ -776,10 +785,10 @@ public class OpenGLTF : MonoBehaviour
         {
             foreach (ZipEntry e in zip)
             {
-                if (Directory.Exists(unzipDirectory))
+                if (Directory.Exists(unzipDirectory) && IsInsideDirectory(unzipDirectory, e))
                 {
                     unzippedFiles.Add(unzipDirectory + "/" + e.FileName);
-                    e.Extract(unzipDirectory, ExtractExistingFileAction.DoNotOverwrite);
+                    e.Extract(unzipDirectory, ExtractExistingFileAction.OverwriteSilently);
                 }
             }
         }
@@ -789,14 +798,16 @@ public class OpenGLTF : MonoBehaviour
 
     private string UnzipGLTFArchive(string zipPath)
     {
-        ZipFile zip = ZipFile.Read(zipPath);
-        Debug.Log("About to put zips into unzip directory: " + unzipDirectory);
-        foreach (ZipEntry e in zip)
+        using (ZipFile zip = ZipFile.Read(zipPath))
         {
-            if (Directory.Exists(unzipDirectory))
+            Debug.Log("About to put zips into unzip directory: " + unzipDirectory);
+            foreach (ZipEntry e in zip)
             {
-                unzippedFiles.Add(unzipDirectory + "/" + e.FileName);
-                e.Extract(unzipDirectory, ExtractExistingFileAction.DoNotOverwrite);
+                if (Directory.Exists(unzipDirectory) && IsInsideDirectory(unzipDirectory, e))
+                {
+                    unzippedFiles.Add(unzipDirectory + "/" + e.FileName);
+                    e.Extract(unzipDirectory, ExtractExistingFileAction.OverwriteSilently);
+                }
             }
         }
 
@@ -810,10 +821,10 @@ public class OpenGLTF : MonoBehaviour
         {
             foreach (ZipEntry e in zip)
             {
-                if (Directory.Exists(unzipDirectory))
+                if (Directory.Exists(unzipDirectory) && IsInsideDirectory(unzipDirectory, e))
                 {
                     unzippedFiles.Add(unzipDirectory + "/" + e.FileName);
-                    e.Extract(unzipDirectory, ExtractExistingFileAction.DoNotOverwrite);
+                    e.Extract(unzipDirectory, ExtractExistingFileAction.OverwriteSilently);
                 }
             }
         }
@@ -841,13 +852,14 @@ public class OpenGLTF : MonoBehaviour
 
         foreach (ZipEntry e in zip)
         {
-            if (Directory.Exists(tempPath))
+            if (Directory.Exists(tempPath) && IsInsideDirectory(tempPath, e))
             {
                 Debug.Log(tempPath + "/" + e.FileName);
                 filePaths.Add(tempPath + "/" + e.FileName);
                 e.Extract(tempPath, ExtractExistingFileAction.DoNotOverwrite);
             }
         }
+        zip.Dispose();
 
         Debug.Log("Finished extracting files into directory.");
 
@@ -868,7 +880,7 @@ public class OpenGLTF : MonoBehaviour
     }
 
     //deletes the model file of the model folder if it has a gltf or obj
-    //avoids file replacement but keeps per-model folders
+    //the unzip then writes the zip's other files over the old ones and keeps per-model folders
     private void DeleteExistingFile()
     {
         string modelFile = FindFileWithExtension(unzipDirectory, ".gltf");
@@ -930,6 +942,13 @@ public class OpenGLTF : MonoBehaviour
         return fileName;
     }
 
+    //whether the entry's file lands inside the directory, so a name with ".." writes nothing outside it
+    private bool IsInsideDirectory(string directory, ZipEntry entry)
+    {
+        string root = Path.GetFullPath(directory) + Path.DirectorySeparatorChar;
+        return Path.GetFullPath(Path.Combine(directory, entry.FileName)).StartsWith(root, System.StringComparison.Ordinal);
+    }
+
     //Ability to load in prefabs from editor or resource folder without going through the build
     //**DOES NOT WORK WITH MESHSIMPLIFY, NEED TO CENTER and SCALE OBJ MANUALLY
     public void ChangeModelExternally(GameObject obj, string objectPath, string name, bool objFormat, bool modelAnimated)
@@ -965,6 +984,8 @@ public class OpenGLTF : MonoBehaviour
     //to worry about cold starting in the middle of two layers
     private void SetLayerRecursively(GameObject obj, int layer)
     {
+        if (obj == null) return;
+
         obj.layer = layer;
 
         foreach (Transform child in obj.transform)

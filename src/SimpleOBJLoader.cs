@@ -106,9 +106,9 @@ public class SimpleOBJLoader : MonoBehaviour
 
                 if (targetObject.name == "Imported OBJ file")
                 {
-                    // Splits on '/' and '.', so "a/b/model.obj" gives "model"; a dot in a folder
-                    // or base name shifts the result.
-                    string[] strs = url.Split(new char[] { '/', '.' });
+                    // Splits on '/', '\\' and '.', so "a/b/model.obj" gives "model"; a dot in a
+                    // folder or base name shifts the result.
+                    string[] strs = url.Split(new char[] { '/', '\\', '.' });
                     if (strs.Length > 1)
                     {
                         targetObject.name = strs[strs.Length - 2];
@@ -270,6 +270,7 @@ public class SimpleOBJLoader : MonoBehaviour
         // Text is still passed on after an error; an empty string takes the default-texture
         // branch.
         result(www.text);
+        www.Dispose();
     }
 
     void ModelMissingMTL()
@@ -304,7 +305,7 @@ public class SimpleOBJLoader : MonoBehaviour
         Debug.Log("Downloading " + url);
 
         // WWW is not used for .tga here; the file is read straight from the original path.
-        if (Path.GetExtension(url) == ".tga")
+        if (Path.GetExtension(url).ToLower() == ".tga")
         {
             Texture2D tgaTex = TGALoader.LoadTGA(localPath);
             result(tgaTex);
@@ -324,6 +325,7 @@ public class SimpleOBJLoader : MonoBehaviour
             Debug.Log("Downloaded " + www.bytesDownloaded + " bytes");
             result(www.texture);
         }
+        www.Dispose();
     }
 
     /// <summary>
@@ -412,17 +414,20 @@ public static class TGALoader
 
         using (BinaryReader r = new BinaryReader(TGAStream))
         {
-            // Skip some header info we don't care about.
+            // Read the image ID's length, then skip some header info we don't care about.
             // Even if we did care, we have to move the stream seek point to the beginning,
             // as the previous method in the workflow left it at the end.
+            r.BaseStream.Seek(0, SeekOrigin.Begin);
+            int idLength = r.ReadByte();
             r.BaseStream.Seek(12, SeekOrigin.Begin);
 
             short width = r.ReadInt16();
             short height = r.ReadInt16();
             int bitDepth = r.ReadByte();
 
-            // Skip a byte of header information we don't care about.
-            r.BaseStream.Seek(1, SeekOrigin.Current);
+            // Skip a byte of header information we don't care about, and the image ID after the
+            // header.
+            r.BaseStream.Seek(1 + idLength, SeekOrigin.Current);
 
             Texture2D tex = new Texture2D(width, height);
             // Pixels are taken in file order; the header origin bit is not read, so the image is

@@ -94,7 +94,7 @@ namespace UnityEngine {
 	/// <summary>
 	/// Reads "file:///" + path URLs at once; error is set when the file can't be read.
 	/// </summary>
-	public class WWW : YieldInstruction {
+	public class WWW : YieldInstruction, IDisposable {
 		public readonly string url;
 		public readonly byte[] bytes = new byte[0];
 		public readonly string error;
@@ -128,6 +128,9 @@ namespace UnityEngine {
 		public void LoadImageIntoTexture(Texture2D tex) {
 			if(!tex.LoadImage(bytes))
 				Debug.LogError("Could not decode " + url);
+		}
+		//nothing is held open: the file was read whole at the start
+		public void Dispose() {
 		}
 	}
 

@@ -105,6 +105,14 @@ public class DisplayAndHandsTests {
 		Assert.Contains("[sound] stopLeapInput 0.5", Viewer.Do("release Left"));
 		Viewer.Do("move Left -0.5 0 0");
 		Assert.Equal(turned, holder.rotation);
+
+		//a release while a model loads lets the model go too
+		Viewer.Do("pinch Left");
+		Viewer.Dialog(Models.Gltf(Models.Folder(), "Triangle"));
+		FirstFrame("key LeftControl+O");
+		Assert.Contains("[sound] stopLeapInput 0.5", Viewer.Do("release Left"));
+		Viewer.Do("move Left 0 -0.035 -0.53");
+		Assert.Equal(Vector3.zero, holder.eulerAngles);
 	}
 
 	[Fact]

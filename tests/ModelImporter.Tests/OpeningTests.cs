@@ -100,11 +100,16 @@ public class OpeningTests {
 		Viewer.Do("key LeftArrow");
 		Assert.Equal("", OpenGLTF.Instance.activeObjectPath);
 
+		//overwriting takes all of the new zip's files, its image too
+		string newContent = Models.Folder();
+		Models.Gltf(newContent, "Box");
+		File.WriteAllBytes(Path.Combine(newContent, "Box.png"), System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGNg+M8AAAICAQB7CYF4AAAAAElFTkSuQmCC"));
 		Viewer.Open(Models.Gltf(Models.Folder(), "Other"));
-		Viewer.Open(boxZip);
+		Viewer.Open(Models.Zip(Models.Folder(), "Box", newContent));
 		Viewer.Do("click AlertConfirm");
 		Assert.Equal(Path.Combine(OpenGLTF.Instance.DataPath, "Box"), OpenGLTF.Instance.activeObjectPath);
 		Assert.Equal(4, OpenGLTF.Instance.transform.childCount);
+		Assert.Equal(1, OpenGLTF.Instance.activeObject.GetComponentInChildren<Renderer>().material.mainTexture.width);
 
 		Viewer.Open(boxZip);
 		Viewer.Do("click AlertReject");
@@ -125,6 +130,11 @@ public class OpeningTests {
 		Assert.Equal("Packed", OpenGLTF.Instance.activeObjectName);
 		Assert.Equal(unzipped, OpenGLTF.Instance.activeObjectPath);
 		Assert.True(File.Exists(Path.Combine(unzipped, "Packed_VisualSettings.json")));
+
+		//bytes that are not a zip fail the load, and another can open
+		OpenGLTF.Instance.OpenModel(new byte[] { 1, 2, 3 }, "Junk");
+		Assert.Contains("AlertPrompt: Zip did not contain a gltf, glb, or obj!", Viewer.Do(""));
+		Assert.False(OpenGLTF.Instance.openingModel);
 	}
 
 	[Fact]
