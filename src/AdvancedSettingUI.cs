@@ -1,5 +1,4 @@
 using LookingGlass;
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -220,7 +219,7 @@ public class AdvancedSettingUI : MonoBehaviour
 
     public void SetActiveMaterial(int val)
     {
-        activeMaterialToggle = (Toggles)Enum.ToObject(typeof(Toggles), val);
+        activeMaterialToggle = (Toggles)val;
     }
 
     public void UseMetallicRough(bool val)
@@ -264,8 +263,7 @@ public class AdvancedSettingUI : MonoBehaviour
                     rends[i].materials[j].CopyPropertiesFromMaterial(storeInitialMaterial[i][j]);
                     if (renderBackfaceToggle.isOn)
                     {
-                        // A _Cull value of 0 means no culling, so both faces are drawn.
-                        rends[i].materials[j].SetInt("_Cull", 0);
+                        rends[i].materials[j].SetInt("_Cull", (int)UnityEngine.Rendering.CullMode.Off);
                     }
                     else
                     {
@@ -318,7 +316,7 @@ public class AdvancedSettingUI : MonoBehaviour
                     rends[i].materials[j].CopyPropertiesFromMaterial(storeInitialMaterial[i][j]);
                     if (renderBackfaceToggle.isOn)
                     {
-                        rends[i].materials[j].SetInt("_Cull", 0);
+                        rends[i].materials[j].SetInt("_Cull", (int)UnityEngine.Rendering.CullMode.Off);
                     }
                     else
                     {
@@ -389,11 +387,10 @@ public class AdvancedSettingUI : MonoBehaviour
         // ignored in that mode. This fails if the model has no renderer or material.
         if (rends[0].materials[0].shader == vertexLitShader) { return; }
 
-        int setCullVal = 0;
+        int setCullVal = (int)UnityEngine.Rendering.CullMode.Off;
         if (!val)
         {
-            // 2 is CullMode.Back, which hides back faces. 0 draws both sides.
-            setCullVal = 2;
+            setCullVal = (int)UnityEngine.Rendering.CullMode.Back;
         }
 
         for (int i = 0; i < rends.Length; i++)
@@ -558,8 +555,7 @@ public class AdvancedSettingUI : MonoBehaviour
     /// </summary>
     public void ClearTexture(int textureType)
     {
-        OpenGLTF.TextureType textureClearType = (OpenGLTF.TextureType)Enum.ToObject(typeof(OpenGLTF.TextureType), textureType);
-        OpenGLTF.Instance.ClearTexture(textureClearType);
+        OpenGLTF.Instance.ClearTexture((OpenGLTF.TextureType)textureType);
     }
 
     public void SwitchBackground(bool val)
@@ -639,7 +635,7 @@ public class AdvancedSettingUI : MonoBehaviour
                         // The backdrop distance is stored scaled by cameraSize/5 and divided back
                         // here. For example, a stored value of 6 with cameraSize 10 gives a slider
                         // value of 3.
-                        sliders[i].value = modelData.storedSliderValues[j] / ((float)modelData.cameraSize / 5.0f);
+                        sliders[i].value = modelData.storedSliderValues[j] / (modelData.cameraSize / 5.0f);
                         Debug.Log("Load Slider: " + sliders[i].value);
                         AdjustBackdropSize.Instance.SetLastPosToLoadVal();
                     }
@@ -670,7 +666,7 @@ public class AdvancedSettingUI : MonoBehaviour
                         float loadVal = 0.0f;
                         if (float.TryParse(modelData.storedInputFieldValues[j], out loadVal))
                         {
-                            loadVal = loadVal / ((float)modelData.cameraSize / 5.0f);
+                            loadVal = loadVal / (modelData.cameraSize / 5.0f);
                             inputFields[i].text = loadVal.ToString();
                             Debug.Log("Loaded IF: " + loadVal);
                         }
@@ -750,7 +746,7 @@ public class AdvancedSettingUI : MonoBehaviour
             {
                 // The value is saved scaled by the display size over 5, the inverse of the load
                 // step. For example, a slider of 3 with size 10 is saved as 6.
-                sliderValues.Add(sliders[i].value * ((float)LookingGlass.Holoplay.Instance.size / 5.0f));
+                sliderValues.Add(sliders[i].value * (LookingGlass.Holoplay.Instance.size / 5.0f));
                 Debug.Log("Saved Slider: " + sliderValues[sliderValues.Count - 1]);
             }
             else
@@ -781,7 +777,7 @@ public class AdvancedSettingUI : MonoBehaviour
                 float saveVal = 0.0f;
                 if (float.TryParse(inputfields[i].text, out saveVal))
                 {
-                    saveVal = saveVal * ((float)LookingGlass.Holoplay.Instance.size / 5.0f);
+                    saveVal = saveVal * (LookingGlass.Holoplay.Instance.size / 5.0f);
                     ifValues.Add(saveVal.ToString());
                 }
                 else
@@ -808,7 +804,7 @@ public class AdvancedSettingUI : MonoBehaviour
 
         // The enum is converted by its int value, so the order of Toggles and ShaderTypes must
         // stay aligned.
-        modelData.shaderType = (ModelStoredData.ShaderTypes)Enum.ToObject(typeof(ModelStoredData.ShaderTypes), (int)activeMaterialToggle);
+        modelData.shaderType = (ModelStoredData.ShaderTypes)activeMaterialToggle;
     }
 
     public void ResetDefaultValues()
