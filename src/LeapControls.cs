@@ -97,7 +97,7 @@ public class LeapControls : MonoBehaviour
 
         showLeap = PlayerPrefs.GetInt("ShowLeapControls", 1);
         // A stored value of 0 means the leap tab was already shown, so it counts as seen.
-        LeapSeen = showLeap == 0 ? true : false;
+        LeapSeen = showLeap == 0;
 
         startHoloPlaySize = LookingGlass.Holoplay.Instance.size;
         SetupLeap();

@@ -95,8 +95,6 @@ public class LoadAndSaveModelData : MonoBehaviour
     {
         ModelStoredData loadedData = null;
 
-        string visualName = name;
-
         // GetFiles throws if the folder is missing. The file must match exactly as name +
         // "_VisualSettings.json".
         DirectoryInfo info = new DirectoryInfo(modelPath);
@@ -104,7 +102,7 @@ public class LoadAndSaveModelData : MonoBehaviour
 
         for (int i = 0; i < fileInfo.Length; i++)
         {
-            if (fileInfo[i].Name == visualName + "_VisualSettings.json")
+            if (fileInfo[i].Name == name + "_VisualSettings.json")
             {
                 string loadPath = fileInfo[i].FullName;
                 Debug.Log(loadPath);

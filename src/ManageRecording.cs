@@ -84,11 +84,9 @@ public class ManageRecording : MonoBehaviour {
     }
 
     public void CaptureScreenshot() {
-        int wID = Holoplay.Instance.quiltSettings.quiltWidth;
-        int hID = Holoplay.Instance.quiltSettings.quiltHeight;
         // The capture uses the current quilt width and height, so its size follows the active
         // quality preset.
-        Holoplay.Instance.TakeScreenShot(Holoplay.Instance.quiltRT, wID, hID, recordingsFilePath);
+        Holoplay.Instance.TakeScreenShot(Holoplay.Instance.quiltRT, Holoplay.Instance.quiltSettings.quiltWidth, Holoplay.Instance.quiltSettings.quiltHeight, recordingsFilePath);
         OpenGLTF.Instance.FireAlert("Captured screenshot. You can find it at " + recordingsFilePath + ".", null, "OK");
     }
 }

@@ -394,8 +394,7 @@ public class OpenGLTF : MonoBehaviour
         {
             yield return null;
             isZip = true;
-            string foundOBJ;
-            foundOBJ = UnzipOBJArchive(path);
+            string foundOBJ = UnzipOBJArchive(path);
 
             if (foundOBJ == "")
             {
@@ -1005,7 +1004,7 @@ public class OpenGLTF : MonoBehaviour
     public void Progress(int step, string assetType)
     {
         if (assetType == "Animation") animated = true;
-        Debug.Log(assetType + " " + (float)step / (float)totalAssets);
+        Debug.Log(assetType + " " + (float)step / totalAssets);
     }
 
     //Fires an alert to the user with up to two functions that can be mapped to the buttons

@@ -134,15 +134,14 @@ public class SimpleOBJLoader : MonoBehaviour
         if (mtlString != null && mtlString.Length > 0)
         {
             string folderMtlUriPrefix;
-            string _url = url;
-            int sIndex = _url.LastIndexOf('/', _url.Length - 1);
+            int sIndex = url.LastIndexOf('/', url.Length - 1);
             if (sIndex >= 0)
             {
-                folderMtlUriPrefix = _url.Substring(0, sIndex + 1);
+                folderMtlUriPrefix = url.Substring(0, sIndex + 1);
             }
             else
             {
-                folderMtlUriPrefix = _url;
+                folderMtlUriPrefix = url;
             }
 
             Hashtable[] mtls = ObjImporter.ImportMaterialSpecs(mtlString);
