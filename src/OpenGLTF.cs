@@ -696,10 +696,10 @@ public class OpenGLTF : MonoBehaviour
         {
             Debug.Log("Folder is TOO BIG!");
             //delete oldest asset
-            string newPath = GetOldestGLTF(path);
-            if (newPath == "") break;
+            string oldestPath = GetOldestGLTF(path);
+            if (oldestPath == "") break;
 
-            ClearAndDeleteDirectory(newPath);
+            ClearAndDeleteDirectory(oldestPath);
         }
     }
 
@@ -707,26 +707,26 @@ public class OpenGLTF : MonoBehaviour
     private string GetOldestGLTF(string parentDirectory)
     {
         string[] allDirectories = Directory.GetDirectories(parentDirectory);
-        System.DateTime currentLatest = System.DateTime.Now;
+        System.DateTime currentOldest = System.DateTime.Now;
 
         string returnPath = "";
 
         //search through sub-directories
         for (int i = 0; i < allDirectories.Length; i++)
         {
-            string[] allGltf = Directory.GetFiles(allDirectories[i]);
+            string[] allFiles = Directory.GetFiles(allDirectories[i]);
 
             //find all gltfs and compare their dates
-            for (int j = 0; j < allGltf.Length; j++)
+            for (int j = 0; j < allFiles.Length; j++)
             {
-                if (Path.GetExtension(allGltf[j]).ToLower() == ".gltf")
+                if (Path.GetExtension(allFiles[j]).ToLower() == ".gltf")
                 {
-                    FileInfo currentFile = new FileInfo(allGltf[j]);
+                    FileInfo currentFile = new FileInfo(allFiles[j]);
 
-                    if (System.DateTime.Compare(currentFile.CreationTime, currentLatest) < 0)
+                    if (System.DateTime.Compare(currentFile.CreationTime, currentOldest) < 0)
                     {
-                        currentLatest = currentFile.CreationTime;
-                        returnPath = allGltf[j];
+                        currentOldest = currentFile.CreationTime;
+                        returnPath = allFiles[j];
                     }
                 }
             }
