@@ -183,9 +183,9 @@ public class ModelControls : MonoBehaviour
         {
             Debug.Log("Active object transform: " + activeObjTrans);
             activeObjTrans.parent.position = Vector3.zero;
-            activeObjTrans.parent.rotation = Quaternion.Euler(0f, 0f, 0f);
+            activeObjTrans.parent.rotation = Quaternion.identity;
             LookingGlass.Holoplay.Instance.transform.position = Vector3.zero;
-            LookingGlass.Holoplay.Instance.transform.rotation = Quaternion.Euler(0f, 0f, 0f);
+            LookingGlass.Holoplay.Instance.transform.rotation = Quaternion.identity;
             LookingGlass.Holoplay.Instance.size = 5;
             return;
         }
